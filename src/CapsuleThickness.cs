@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class CapsuleThickness : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+
+	/// <summary>
+	/// The renderer is shown only while touching something.
+	/// </summary>
+	void OnCollisionEnter(Collision collision){
+		renderer.enabled = true;
+	}
+	void OnCollisionExit(Collision collision){
+		renderer.enabled = false;
+	}
+}
