@@ -15,7 +15,6 @@ public class DemoPlayer : PhotonPlayer
 
     public override string ToString()
     {
-        // Only posX is printed; posY is never included.
-        return base.ToString() + " pos: " + posX;
+        return base.ToString() + " pos: " + posX + ", " + posY;
     }
 }

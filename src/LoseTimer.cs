@@ -23,15 +23,13 @@ public class LoseTimer : MonoBehaviour {
 			restTime = 10 - currTime;
 			int restTimeInt = Mathf.CeilToInt(restTime);
 			
-			if (restTime == 0)
+			if (restTime <= 0)
 			{
 				timer.text = string.Empty;
-				startTime = 0;
+				go = false;
 			}
-			
-			// Overwrites the text set above every frame, and keeps counting below zero until
-			// killTimer is called.
-			timer.text = restTimeInt.ToString();
+			else
+				timer.text = restTimeInt.ToString();
 		}
 	}
 	

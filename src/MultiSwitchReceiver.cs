@@ -33,8 +33,8 @@ public class MultiSwitchReceiver : IActivateSwitch {
         curSwitchesDown--;
 
         // Any release below the threshold deactivates receivers, even when they were never
-        // activated or are stuck down.
-        if (curSwitchesDown < numSwitches)
+        // activated; a stuck receiver stays active.
+        if (curSwitchesDown < numSwitches && !stuckDown)
         {
             foreach (IActivateSwitch recv in receivers)
             {

@@ -179,7 +179,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         attachedEnemies = new List<BasicEnemySticky>();
         attachedSpores = new List<StickySporePhysics>();
 
-        platformFSM = new FSM<platformStates>((int)platformStates.count, platformStates.firstfall);
+        platformFSM = new FSM<platformStates>(platformStates.count, platformStates.firstfall);
         platformFSM.addState(platformStates.ground, groundEnter, groundFixedUpdate, groundUpdate, groundExit);
         platformFSM.addState(platformStates.slide, slideEnter, slideFixedUpdate, slideUpdate, slideExit);
         platformFSM.addState(platformStates.jump, jumpEnter, jumpFixedUpdate, jumpUpdate, jumpExit);
@@ -426,9 +426,6 @@ public class PlatformPhysics : Photon.MonoBehaviour {
     [RPC]
     public void AddGummers(int photonID)
     {
-        // numGummers goes up even if the view or component is missing, so it can be higher than
-        // attachedEnemies.Count.
-        ++numGummers;
         PhotonView gummerPV = PhotonView.Find(photonID);
         if (gummerPV)
         {
@@ -436,6 +433,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
             if (activeGummer)
             {
                 attachedEnemies.Add(activeGummer);
+                ++numGummers;
                 activeGummer.Latch(this);
             }
         }

@@ -9,6 +9,7 @@ public class SpawnByPlayer : Photon.MonoBehaviour {
 
     // Use this for initialization
 	void Start () {
+        PhotonNetwork.isMessageQueueRunning = true;
         // In offline mode every spawner except player 2's spawns, so a solo game gets player 1's
         // avatar.
         if(PhotonNetwork.player.ID == playerID || (PhotonNetwork.offlineMode && playerID!=2))

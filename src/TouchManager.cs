@@ -79,6 +79,13 @@ public class TouchManager : MonoBehaviour
 
 	public void ReceiveButton (int buttonIndex, TouchReceiver.ButtonPhase bp)
 	{
+		// The arrow keys set the buttons except while a drag is moving the player.
+		if (!isMoving) {
+			if (buttonIndex == 0)
+				leftButton = bp;
+			else
+				rightButton = bp;
+		}
 	}
 
 	public bool ReceiveGesture (TouchReceiver.Gesture gest)
@@ -108,6 +115,11 @@ public class TouchManager : MonoBehaviour
 				if (isJump) {
 					isHandled = true;
 					activeGestures [gest.id] = GestureType.alterTap;
+				} else if (isThrow && Vector2.Distance (gest.startPositions [0], Camera.main.WorldToScreenPoint (playerReceiver.transform.position)) < playerRadius) {
+					// While the egg is held, a gesture starting on the player is a toss.
+					isHandled = true;
+					activeGestures [gest.id] = GestureType.toss;
+					startToss (gest);
 				} else if (drawMode) {
 					isHandled = true;
 					activeGestures [gest.id] = GestureType.draw;
@@ -136,6 +148,7 @@ public class TouchManager : MonoBehaviour
 
 		switch (activeGestures [gest.id]) {
 		case GestureType.toss:
+			continueToss (gest);
 			break;
 		
 		case GestureType.draw:

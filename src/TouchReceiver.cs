@@ -47,6 +47,7 @@ public class TouchReceiver : MonoBehaviour
 	{
 		pressed,
 		down,
+		hold,
 		released,
 		up
 	}

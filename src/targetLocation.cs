@@ -24,7 +24,7 @@ public class targetLocation : MonoBehaviour {
 			if(Vector3.Distance(egg.transform.position, transform.position) < 1.925f)
 			{		
 				switchLocation(curPosition);
-				curPosition++;
+				curPosition = (curPosition + 1) % targetLocations.Length;
 			}
 	}
 

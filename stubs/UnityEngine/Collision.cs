@@ -1,0 +1,15 @@
+// Stand-in for the Unity engine's Collision: the other side of a contact, handed to OnCollisionEnter/Stay/Exit.
+namespace UnityEngine
+{
+    public class Collision
+    {
+        internal Collision(Collider other)
+        {
+            collider = other;
+        }
+
+        public Collider collider { get; }
+        public GameObject gameObject => collider.gameObject;
+        public Transform transform => collider.transform;
+    }
+}

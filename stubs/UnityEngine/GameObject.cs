@@ -1,0 +1,140 @@
+// Stand-in for the Unity engine's GameObject: a named, tagged, layered holder of components (its Transform first),
+// active or not, in the scene or a prefab; finds objects, adds components (with [RequireComponent]) and sends messages.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> comps = new List<Component>();
+        internal bool inScene;
+        internal bool isActive = true;
+        public int layer;
+        public string tag = "Untagged";
+
+        public GameObject(string name)
+        {
+            objName = name;
+            Host.Created(this);
+            AddComponent(typeof(Transform));
+        }
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type t in components)
+                AddComponent(t);
+        }
+
+        // A bare object for Instantiate, which adds the copied components itself.
+        internal GameObject(string name, bool bare)
+        {
+            objName = name;
+            Host.Created(this);
+        }
+
+        public Transform transform => (Transform)comps[0];
+        public GameObject gameObject => this;
+
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (destroyed) return false;
+                for (Transform t = transform; t != null; t = t.parentT)
+                    if (!t.go.isActive) return false;
+                return true;
+            }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (value == isActive) return;
+            isActive = value;
+            if (value) Host.Activated(this);
+        }
+
+        public Rigidbody rigidbody => GetComponent<Rigidbody>();
+        public Collider collider => GetComponent<Collider>();
+        public Renderer renderer => GetComponent<Renderer>();
+        public AudioSource audio => GetComponent<AudioSource>();
+        public Animation animation => GetComponent<Animation>();
+        public Camera camera => GetComponent<Camera>();
+
+        public Component AddComponent(Type type)
+        {
+            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (rc.m_Type0 != null && !rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null)
+                    AddComponent(rc.m_Type0);
+            Component c = Attach(type);
+            Host.Added(c);
+            return c;
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        internal Component Attach(Type type)
+        {
+            Component c = (Component)Activator.CreateInstance(type, true);
+            c.go = this;
+            comps.Add(c);
+            return c;
+        }
+
+        public Component GetComponent(Type type) => comps.Find(c => type.IsInstanceOfType(c));
+        public T GetComponent<T>() where T : Component => (T)GetComponent(typeof(T));
+
+        public T[] GetComponents<T>() where T : Component
+        {
+            List<T> found = new List<T>();
+            foreach (Component c in comps)
+                if (c is T t) found.Add(t);
+            return found.ToArray();
+        }
+
+        // Searches this object, then its active descendants depth first.
+        public T[] GetComponentsInChildren<T>() where T : Component
+        {
+            List<T> found = new List<T>();
+            Collect(found, true);
+            return found.ToArray();
+        }
+
+        public T GetComponentInChildren<T>() where T : Component
+        {
+            T[] all = GetComponentsInChildren<T>();
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        void Collect<T>(List<T> found, bool root)
+        {
+            if (!root && !isActive) return;
+            foreach (Component c in comps)
+                if (c is T t) found.Add(t);
+            foreach (Transform child in transform.kids)
+                child.go.Collect(found, false);
+        }
+
+        // Calls the method on every script here that has it (any visibility, no or one parameter).
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            if (!inScene || destroyed || !activeInHierarchy) return;
+            bool received = false;
+            foreach (Component c in comps.ToArray())
+                if (c is MonoBehaviour mb && !mb.destroyed)
+                    received |= Host.Call(mb, methodName, value, true);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        // The first active scene object of that name.
+        public static GameObject Find(string name) => Host.Objects().Find(g => g.name == name && g.activeInHierarchy);
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            return Host.Objects().FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray();
+        }
+    }
+}

@@ -1,0 +1,151 @@
+// Stand-in for the Unity engine's Mathf, Color, Rect, Ray, Bounds and Random: plain value maths.
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Deg2Rad = PI / 180f;
+        public const float Rad2Deg = 180f / PI;
+        public const float Infinity = float.PositiveInfinity;
+
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+        public static float Abs(float f) => Math.Abs(f);
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+        public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+        public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+        public static float Clamp01(float v) => Clamp(v, 0f, 1f);
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+    }
+
+    public struct Color
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public Color(float r, float g, float b) : this(r, g, b, 1) { }
+
+        public static Color red => new Color(1, 0, 0);
+        public static Color blue => new Color(0, 0, 1);
+        public static Color yellow => new Color(1, 0.92f, 0.016f);
+        public static Color white => new Color(1, 1, 1);
+        public static Color green => new Color(0, 1, 0);
+        public static Color cyan => new Color(0, 1, 1);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
+        public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
+        public static bool operator !=(Color x, Color y) => !(x == y);
+        public override bool Equals(object o) => o is Color c && c == this;
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+        public override string ToString() => FormattableString.Invariant($"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})");
+    }
+
+    public struct Rect
+    {
+        public float x, y, width, height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        // Edges at the minimum are inside, those at the maximum outside.
+        public bool Contains(Vector2 p)
+        {
+            return p.x >= Math.Min(x, x + width) && p.x < Math.Max(x, x + width) && p.y >= Math.Min(y, y + height) && p.y < Math.Max(y, y + height);
+        }
+        public override string ToString() => FormattableString.Invariant($"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})");
+    }
+
+    public struct Ray
+    {
+        Vector3 o, d;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            o = origin;
+            d = direction.normalized;
+        }
+
+        public Vector3 origin
+        {
+            get => o;
+            set => o = value;
+        }
+
+        public Vector3 direction
+        {
+            get => d;
+            set => d = value.normalized;
+        }
+
+        public override string ToString() => $"Origin: {o}, Dir: {d}";
+    }
+
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+
+        public Vector3 size
+        {
+            get => extents * 2f;
+            set => extents = value * 0.5f;
+        }
+
+        public override string ToString() => $"Center: {center}, Extents: {extents}";
+    }
+
+    public static class Random
+    {
+        static System.Random rng = new System.Random();
+
+        // Setting the seed restarts the sequence.
+        public static int seed
+        {
+            set => rng = new System.Random(value);
+        }
+
+        public static float value => (float)rng.NextDouble();
+
+        // max exclusive; an empty range gives min.
+        public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
+
+        // max inclusive.
+        public static float Range(float min, float max) => min + (float)(rng.Next() / (double)(int.MaxValue - 1)) * (max - min);
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                double r = Math.Sqrt(rng.NextDouble()), t = rng.NextDouble() * 2 * Math.PI;
+                return new Vector2((float)(r * Math.Cos(t)), (float)(r * Math.Sin(t)));
+            }
+        }
+    }
+}
