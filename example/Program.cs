@@ -7,10 +7,12 @@ using UnityEngine;
 
 // The host: builds the scenes, loads the Lobby and runs frames in real time, 60 a second, fed by input lines from
 // standard input: key <KeyCode> down|up, mouse <0|1> down|up <x> <y>, mouse move <x> <y>, wait <frames>, show, quit.
-// Options: --port N (the Photon server stand-in's port, instead of ProjectSettings').
+// Options: --port N (the Photon server stand-in's port, instead of ProjectSettings'); --players N (the lobby's
+// maxPlayers for the rooms it creates: 3 makes a room where the third player draws as the commander).
 public static class Program
 {
     const float Dt = 1f / 60f;
+    const string Usage = "input: key <KeyCode> down|up, mouse <0|1> down|up <x> <y>, mouse move <x> <y>, wait <frames>, show, quit";
     static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
     static volatile bool endOfInput;
     static int waiting;
@@ -24,7 +26,12 @@ public static class Program
             {
                 PhotonNetwork.portOverride = int.Parse(args[++i]);
             }
+            else if (args[i] == "--players")
+            {
+                Scenes.players = int.Parse(args[++i]);
+            }
         }
+        Console.Error.WriteLine(Usage);
         Scenes.Register();
         Host.LoadLevel("Lobby");
         Thread reader = new Thread(Read);
@@ -83,7 +90,7 @@ public static class Program
                 case "quit":
                     return false;
                 case "wait":
-                    waiting = int.Parse(w[1]);
+                    waiting = Math.Max(0, int.Parse(w[1]));
                     return true;
                 case "show":
                     Show();
@@ -107,7 +114,7 @@ public static class Program
         catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
         {
         }
-        Console.Error.WriteLine("? " + line + "   (key <KeyCode> down|up, mouse <0|1> down|up <x> <y>, mouse move <x> <y>, wait <frames>, show, quit)");
+        Console.Error.WriteLine("? " + line + "   (" + Usage + ")");
         return true;
     }
 
@@ -143,10 +150,27 @@ public static class Program
                 Vector3 sp = cam.WorldToScreenPoint(p);
                 s += " screen " + V(sp.x, sp.y);
             }
-            MeshFilter mf = r.GetComponent<MeshFilter>();
-            if (mf && mf.mesh != null && mf.mesh.triangles.Length > 0)
+            Material m = r.material;
+            if (m.color.a < 1f)
             {
-                s += " mesh " + mf.mesh.triangles.Length / 3 + " triangles";
+                s += " alpha " + V(m.color.a).Trim('(', ')');
+            }
+            if (m.mainTexture)
+            {
+                s += " texture " + m.mainTexture.name;
+            }
+            MeshFilter mf = r.GetComponent<MeshFilter>();
+            Vector3[] vs = mf ? mf.mesh.vertices : new Vector3[0];
+            if (mf && mf.mesh.triangles.Length > 0)
+            {
+                // A drawn line: its triangles and where its points lie.
+                Vector3 lo = vs[0], hi = vs[0];
+                foreach (Vector3 v in vs)
+                {
+                    lo = Vector3.Min(lo, v);
+                    hi = Vector3.Max(hi, v);
+                }
+                s += " mesh " + mf.mesh.triangles.Length / 3 + " triangles from " + V(lo.x, lo.y) + " to " + V(hi.x, hi.y);
             }
             Console.WriteLine(s);
         }

@@ -5,7 +5,9 @@ using UnityEngine;
 // objects with blank placeholder art (plain materials, named textures and clips).
 public static class Scenes
 {
+    public static int players = 2;
     static GameObject halstein, mitsi, rock, spore, deathBang, ping, marker;
+    static readonly Color brown = new Color(0.5f, 0.3f, 0.1f), purple = new Color(0.6f, 0.2f, 0.8f);
 
     public static void Register()
     {
@@ -14,6 +16,9 @@ public static class Scenes
         marker = Host.Prefab("Waypoint", () => Shape("Waypoint", Vector3.zero, Color.green, null));
         halstein = Host.Prefab("Halstein", () => Avatar("Halstein", 1, Color.blue));
         mitsi = Host.Prefab("Mitsi", () => Avatar("Mitsi", 2, Color.red));
+        rock = Host.Prefab("Rock", () => Rock("Rock", 0.5f, brown, false));
+        Host.Prefab("Boulder", () => Rock("Boulder", 1f, brown, true));
+        spore = Host.Prefab("Spore", () => Spore());
         Host.RegisterScene("Lobby", Lobby);
         Host.RegisterScene("Tutorial", () => Level("Tutorial", "Level1"));
         Host.RegisterScene("Level1", () => Level("Level1", "Level2"));
@@ -27,6 +32,7 @@ public static class Scenes
         GameObject go = new GameObject("Lobby");
         AudioSource click = go.AddComponent<AudioSource>();
         SimpleLobby lobby = go.AddComponent<SimpleLobby>();
+        lobby.maxPlayers = players;
         lobby.menuClick = click.clip = Clip("MenuClick", 0.2f);
         lobby.plane = Shape("Splash", new Vector3(0f, 0f, 1f), Color.gray, null);
         lobby.fade = Shape("Fade", new Vector3(0f, 0f, -9f), new Color(0f, 0f, 0f, 0f), null);
@@ -46,8 +52,8 @@ public static class Scenes
         lobby.lvl2Blue = Tex("lvl2Blue");
         lobby.tutGreen = Tex("tutGreen");
         lobby.tutBlue = Tex("tutBlue");
-        lobby.message = Text("Message", "Click to start");
-        lobby.messageShadow = Text("MessageShadow", "");
+        lobby.message = Text("Message", "Dark Clutches");
+        lobby.messageShadow = Text("MessageShadow", "Dark Clutches");
     }
 
     static GameObject Button(string name, float x, float y)
@@ -65,6 +71,7 @@ public static class Scenes
         bool more = name != "Tutorial";
         if (!more)
         {
+            // The tutorial is for one player: offline, unless the lobby already went online.
             new GameObject("offline").AddComponent<offline>();
         }
         // One level group locked on all sides: the camera holds still, framing it from (0, 6).
@@ -99,6 +106,13 @@ public static class Scenes
         }
 
         Altar(new Vector3(-12f, 0f, 0f));
+        if (more)
+        {
+            // Only player 3, the commander, draws with it.
+            GameObject commander = Shape("CommanderLine", Vector3.zero, purple, null);
+            commander.AddComponent<PhotonView>();
+            commander.AddComponent<CommanderLineRenderer>();
+        }
         Egg(new Vector3(-6f, 2f, 0f));
 
         // The switch opens the gate for good; the level end switch behind it loads the next level.
@@ -108,6 +122,94 @@ public static class Scenes
         LevelEndSwitch end = Switch("LevelEnd", new Vector3(20f, 0.5f, 0f), null).AddComponent<LevelEndSwitch>();
         end.nextScene = next;
         end.GetComponent<Switches>().switchReceivers = new IActivateSwitch[] { end };
+        if (name == "Level2")
+        {
+            Hazards();
+        }
+    }
+
+    // Level2's dangers: a rock and a spore launcher, a Flitzer and a gummer on the ledge, a bouncer, a switch that
+    // throws a boulder at the Flitzer, and pings.
+    static void Hazards()
+    {
+        Launcher("RockLauncher", new Vector3(22f, 16f, 0f), new Vector3(-6f, 3f, 0f), rock, false, 4f);
+        Launcher("SporeLauncher", new Vector3(-22f, 16f, 0f), new Vector3(6f, 3f, 0f), spore, true, 6f);
+        Enemy("Flitzer", new Vector3(6f, 4.5f, 0f), Color.green, false).AddComponent<Flitzer>();
+        Enemy("Gummer", new Vector3(2f, 4.5f, 0f), purple, true).GetComponent<BasicEnemySticky>().clingStrength = 2.5f;
+        Block("Bouncer", new Vector3(11f, 0.5f, 0f), new Vector3(2f, 1f, 2f), "Static Platform").AddComponent<JumpOnBounce>().bounceSpeed = 20f;
+        GameObject thrower = Obj("BoulderThrower", new Vector3(-2f, 10f, 0f), null);
+        SwitchReceiver boulder = thrower.AddComponent<SwitchReceiver>();
+        boulder.boulder = boulder.boulderSwitch = true;
+        boulder.prefabName = "Boulder";
+        boulder.boulderLifetime = 5f;
+        boulder.powerMult = 2f;
+        boulder.powerHandle = Obj("PowerHandle", new Vector3(3f, 15.5f, 0f), thrower.transform).transform;
+        Switch("BoulderSwitch", new Vector3(-4f, 0.5f, 0f), boulder).GetComponent<Switches>().multipleUse = true;
+        GameObject pings = new GameObject("PingHandler");
+        pings.AddComponent<PhotonView>();
+        pings.AddComponent<PingHandler>().pingEffect = ping;
+    }
+
+    static void Launcher(string name, Vector3 position, Vector3 aim, GameObject projectile, bool sticky, float rate)
+    {
+        RockLauncher l = Shape(name, position, brown, null).AddComponent<RockLauncher>();
+        l.projectile = projectile;
+        l.powerHandle = Obj("PowerHandle", position + aim, l.transform).transform;
+        l.powerMult = 2f;
+        l.sticky = sticky;
+        l.initDelay = rate;
+        l.spawnRate = rate;
+    }
+
+    // A standing enemy, or the gummer (sticky): kinematic body, trigger, visible part with its animations.
+    static GameObject Enemy(string name, Vector3 position, Color color, bool sticky)
+    {
+        GameObject e = Obj(name, position, null);
+        e.AddComponent<PhotonView>();
+        Body(e).isKinematic = true;
+        BoxCollider box = e.AddComponent<BoxCollider>();
+        box.size = new Vector3(1.5f, 1.5f, 1f);
+        box.isTrigger = true;
+        GameObject look = Shape(name + "Body", position, color, null);
+        look.transform.parent = e.transform;
+        look.AddComponent<Animation>().clip = Anim("Walk", 1f);
+        look.AddComponent<Animator>();
+        BasicEnemy enemy = sticky ? e.AddComponent<BasicEnemySticky>() : e.AddComponent<BasicEnemy>();
+        enemy.eggHolder = Obj("EggHolder", position + Vector3.up, e.transform).transform;
+        return e;
+    }
+
+    // A launcher's rock (its launcher aims it at players) or a switch's boulder (hits enemies; its view brings the
+    // lifetime and velocity).
+    static GameObject Rock(string name, float radius, Color color, bool boulder)
+    {
+        GameObject r = Shape(name, Vector3.zero, color, null);
+        if (boulder)
+        {
+            r.AddComponent<PhotonView>();
+        }
+        Body(r);
+        SphereCollider c = r.AddComponent<SphereCollider>();
+        c.radius = radius;
+        c.isTrigger = true;
+        RockPhysics rp = r.AddComponent<RockPhysics>();
+        rp.radius = radius;
+        rp.hitsEnemies = boulder;
+        return r;
+    }
+
+    static GameObject Spore()
+    {
+        GameObject s = Shape("Spore", Vector3.zero, Color.green, null);
+        s.AddComponent<PhotonView>();
+        Body(s);
+        SphereCollider c = s.AddComponent<SphereCollider>();
+        c.radius = 0.4f;
+        c.isTrigger = true;
+        StickySporePhysics sp = s.AddComponent<StickySporePhysics>();
+        sp.radius = 0.4f;
+        sp.clingStrength = 2.5f;
+        return s;
     }
 
     static GameObject Cam(Vector3 position)
@@ -159,7 +261,7 @@ public static class Scenes
         SphereCollider reach = egg.AddComponent<SphereCollider>();
         reach.radius = 1f;
         reach.isTrigger = true;
-        GameObject shell = Shape("Shell", position, Color.white, null);
+        GameObject shell = Shape("EggShell", position, Color.white, null);
         shell.transform.parent = egg.transform;
         Animation roll = shell.AddComponent<Animation>();
         roll.clip = Anim("Roll", 1f);
@@ -213,9 +315,10 @@ public static class Scenes
         c.radius = 0.5f;
         c.height = 2f;
         c.isTrigger = true;
-        GameObject body = Shape("Body", Vector3.zero, color, null);
+        GameObject body = Shape(name + "Body", Vector3.zero, color, null);
         body.transform.parent = a.transform;
-        body.AddComponent<Animator>();
+        // On the root: NetPhysics unparents the visible part of a remote copy before PlatformPhysics looks for it.
+        a.AddComponent<Animator>();
         a.AddComponent<NetPhysics>().visibleAspect = body.transform;
         PlatformPhysics p = a.AddComponent<PlatformPhysics>();
         p.playerID = player;

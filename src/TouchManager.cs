@@ -120,7 +120,8 @@ public class TouchManager : MonoBehaviour
 					isHandled = true;
 					activeGestures [gest.id] = GestureType.toss;
 					startToss (gest);
-				} else if (drawMode) {
+				} else if (drawMode || !playerReceiver) {
+					// In an altar, or as the commander (no avatar of its own), one finger draws.
 					isHandled = true;
 					activeGestures [gest.id] = GestureType.draw;
 					startDraw (gest);
