@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 
 // The scenes and prefabs the game loads, as the engine's editor would have saved them: the game's own scripts on
@@ -85,11 +84,7 @@ public static class Scenes
         Obj("Corner", new Vector3(24f, 18f, 0f), group.transform);
 
         new GameObject("TouchManager").AddComponent<TouchManager>();
-        TouchReceiver touch = new GameObject("GUIHolder").AddComponent<TouchReceiver>();
-        foreach (string f in new[] { "leftPos", "rightPos", "deadPos" })
-        {
-            typeof(TouchReceiver).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(touch, new TouchReceiver.guiPos());
-        }
+        new GameObject("GUIHolder").AddComponent<TouchReceiver>();
 
         GameObject spawn = Obj("SpawnPoint", new Vector3(-20f, 3f, 0f), null);
         new GameObject("RespawnController").AddComponent<RespawnController>().spawnPoint = spawn;

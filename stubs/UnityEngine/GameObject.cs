@@ -79,6 +79,13 @@ namespace UnityEngine
         {
             Component c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
+            // As the engine's serializer does, a script's serialized [Serializable] class fields are never null.
+            if (c is MonoBehaviour)
+                for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+                    foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.GetValue(c) == null && f.FieldType.IsClass && !f.FieldType.IsArray
+                            && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.FieldType.GetConstructor(Type.EmptyTypes) != null && !typeof(Object).IsAssignableFrom(f.FieldType))
+                            f.SetValue(c, Activator.CreateInstance(f.FieldType));
             comps.Add(c);
             return c;
         }
