@@ -1,0 +1,179 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// J6–J10: the line renderers' meshes, colliders and caps; line colliders' chains.
+public class LineTests : GameTest
+{
+    // A line renderer woken in the Tutorial level with its mesh and view (the split ones two meshes).
+    static T Lines<T>() where T : IDrawReceiver
+    {
+        Solo("Tutorial");
+        GameObject go = new GameObject("Lines", typeof(MeshFilter), typeof(PhotonView));
+        go.SetActive(false);
+        T t = go.AddComponent<T>();
+        MeshFilter[] two = { new GameObject("A", typeof(MeshFilter)).GetComponent<MeshFilter>(),
+            new GameObject("B", typeof(MeshFilter)).GetComponent<MeshFilter>() };
+        (t as SplitPoolLines)?.meshFilters = two;
+        (t as SplitLineRenderer)?.meshFilters = two;
+        go.SetActive(true);
+        Run(1);
+        return t;
+    }
+
+    // The local player's stroke as TouchManager hands it over: n steps of 2 units right from x = -20.
+    static void Stroke(IDrawReceiver l, float y, int n)
+    {
+        for (int i = 0; i <= n; i++)
+        {
+            l.Draw(new Vector3(-20 + 2 * i, y, 0), i == 0);
+        }
+    }
+
+    // Another player's stroke as its lockSegment RPCs arrive (player < 0: the commander's).
+    static void Remote(IDrawReceiver l, float y, int n, int player)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            Vector3 a = new Vector3(-20 + 2 * i, y, 0), b = a + new Vector3(2, 0, 0);
+            l.photonView.RPC("lockSegment", PhotonTargets.All, player < 0 ? new object[] { a, b, 2f, i == 0, 0.0 }
+                : new object[] { a, b, 2f, i == 0, player, 0.0 });
+        }
+    }
+
+    static LineCollider[] Colliders(float y, string layer)
+    {
+        LineCollider[] all = Object.FindObjectsOfType(typeof(LineCollider)).Cast<LineCollider>()
+            .Where(c => Mathf.Abs(c.transform.position.y - y) < 0.01f).ToArray();
+        Assert.All(all, c => Assert.Equal(LayerMask.NameToLayer(layer), c.gameObject.layer));
+        return all;
+    }
+
+    static int Segments(MeshFilter f) => f.mesh.triangles.Length / 6;
+
+    static void Near(Vector3 want, Vector3 got) => Assert.True((want - got).magnitude < 1e-3f, want + " != " + got);
+
+    [Fact]
+    public void J6_SplitPoolLinesKeepEachPlayersLineInItsOwnMeshTrimmedPast18()
+    {
+        SplitPoolLines l = Lines<SplitPoolLines>();
+        l.Draw(new Vector3(-20, 10, 0), true);
+        l.Draw(new Vector3(-19, 10, 0), false);  // within 1.5 units: no segment
+        Run(1);
+        Assert.Equal(0, Segments(l.meshFilters[0]));
+        Stroke(l, 10, 10);  // 20 units: the oldest 2 go
+        Remote(l, 14, 8, 1);  // player 2's 16 units, under its own cap
+        Run(1);
+        Mesh a = l.meshFilters[0].mesh;
+        Assert.Equal(20, a.vertices.Length);
+        Assert.Equal(9, Segments(l.meshFilters[0]));
+        Near(new Vector3(-18, 10.5f, 0), a.vertices[0]);
+        Assert.Equal(8, Segments(l.meshFilters[1]));
+        Assert.All(l.meshFilters[1].mesh.vertices, v => Assert.Equal(14, v.y, 0.5f));
+        // Colliders on the other player's layer; the trimmed one gone.
+        Assert.Equal(9, Colliders(10, "Player 2 Line").Length);
+        Assert.Equal(8, Colliders(14, "Player 1 Line").Length);
+    }
+
+    [Fact]
+    public void J7_SplitLineRendererSharesA27UnitBudgetTrimmingTheOlderLine()
+    {
+        SplitLineRenderer l = Lines<SplitLineRenderer>();
+        Remote(l, 14, 8, 1);  // player 2 first: 16 units
+        Run(1);
+        Stroke(l, 10, 6);  // player 1 later: 28 in all, so player 2's older line loses 2
+        Run(1);
+        Assert.Equal(6, Segments(l.meshFilters[0]));
+        Assert.Equal(7, Segments(l.meshFilters[1]));
+        Assert.Equal(7, Colliders(14, "Player 1 Line").Length);
+        Stroke(l, 10, 3);  // 6 more: player 2's line loses 6
+        Run(1);
+        Assert.Equal(9, Segments(l.meshFilters[0]));
+        Assert.Equal(4, Segments(l.meshFilters[1]));
+    }
+
+    [Fact]
+    public void J8_GoodLineRendererDrawsBothLinesInOneMeshTrimmedPastMaxLineDistance()
+    {
+        GoodLineRenderer l = Lines<GoodLineRenderer>();
+        l.maxLineDistance = 10;
+        Remote(l, 14, 2, 1);  // player 2: 4 units
+        Run(1);
+        Stroke(l, 10, 4);  // player 1: 8 units; player 2's older line loses 2
+        Run(1);
+        MeshFilter f = l.GetComponent<MeshFilter>();
+        Assert.Equal((5 + 2) * 2, f.mesh.vertices.Length);
+        Assert.Equal(4 + 1, Segments(f));
+        Near(new Vector3(-18, 14.5f, 0), f.mesh.vertices[10]);
+        Assert.Single(Colliders(14, "Line Collider"));
+    }
+
+    [Fact]
+    public void J9_CommanderLinesOnlyPlayer3Draws()
+    {
+        CommanderLineRenderer l = Lines<CommanderLineRenderer>();
+        // Offline the local player is 1: a drag in the altar draws the altar's line, not the commander's.
+        Transform avatar = GameObject.Find("Halstein(Clone)").transform;
+        Run(60);
+        Host.SetKey(KeyCode.RightArrow, true);
+        for (int i = 0; i < 120 && avatar.position.x < -12.3f; i++)
+        {
+            Run(1);
+        }
+        Host.SetKey(KeyCode.RightArrow, false);
+        Run(30);
+        Drag(avatar.position, avatar.position);
+        Assert.True(Find<AltarTexture>("Altar").playerInside);
+        Drag(new Vector3(-8, 8, 0), new Vector3(0, 8, 0));
+        Assert.NotEqual(0, Segments(Find<MeshFilter>("Player1Line")));
+        MeshFilter f = l.GetComponent<MeshFilter>();
+        Assert.Empty(f.mesh.vertices);
+        // Player 3's line as its RPCs reach here (player 3 needs a room of three online): 30 units cut to 26.
+        Remote(l, 14, 15, -1);
+        Run(1);
+        Assert.Equal(13, Segments(f));
+        Near(new Vector3(-16, 14.5f, 0), f.mesh.vertices[0]);
+        Assert.Equal(13, Colliders(14, "Line Collider").Length);
+    }
+
+    // Mouse 0 pressed at one world point and dragged to another in steps.
+    static void Drag(Vector3 from, Vector3 to)
+    {
+        Host.SetMouseButton(0, true);
+        for (int i = 0; i <= 8; i++)
+        {
+            Host.SetMousePosition(Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, i / 8f)));
+            Run(1);
+        }
+        Host.SetMouseButton(0, false);
+        Run(2);
+    }
+
+    [Fact]
+    public void J10_LineCollidersChainWithAJointAndUnlinkWhenOneGoes()
+    {
+        Solo("Tutorial");
+        LineCollider a = Segment(new Vector3(0, 10, 0), new Vector3(4, 10, 0)), b = Segment(new Vector3(4, 10, 0), new Vector3(8, 10, 0));
+        b.SetPrev(a);
+        Near(new Vector3(2, 10, 0), a.transform.position);
+        Near(new Vector3(4, 0.8f, 1), a.GetComponent<BoxCollider>().size);
+        Assert.Equal(LayerMask.NameToLayer("Line Collider"), a.gameObject.layer);
+        SphereCollider joint = a.GetComponentInChildren<SphereCollider>();
+        Assert.Equal(0.4f, joint.radius);
+        Near(new Vector3(4, 10, 0), joint.transform.position);
+        // A cast along a's top meets b's end face at the joint: inside the chain, not a surface.
+        RaycastHit face = Physics.SphereCastAll(new Vector3(2, 10.3f, 0), 0.1f, Vector3.right, 4f).First(h => h.collider == b.collider);
+        Assert.True(a.InsideLine(face));
+        Object.Destroy(b.gameObject);
+        Run(1);
+        Assert.False(a.GetComponentInChildren<SphereCollider>());
+        Assert.False(a.InsideLine(face));
+    }
+
+    static LineCollider Segment(Vector3 a, Vector3 b)
+    {
+        LineCollider l = new GameObject("lineCollider", typeof(LineCollider)).GetComponent<LineCollider>();
+        l.SetupCollider(a, b, 0.4f, Vector3.Distance(a, b));
+        return l;
+    }
+}

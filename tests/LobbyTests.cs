@@ -1,0 +1,95 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// J1: the lobby's menu clicked through with the mouse, with no server answering (offline fallback).
+public class LobbyTests : GameTest
+{
+    static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    // Runs frames (the network answers on its own thread) until done or the wall-clock limit.
+    static bool RunUntil(System.Func<bool> done, int ms = 8000)
+    {
+        Stopwatch w = Stopwatch.StartNew();
+        while (!done() && w.ElapsedMilliseconds < ms)
+        {
+            Host.Frame(Dt);
+            Thread.Sleep(1);
+        }
+        return done();
+    }
+
+    static void Click(string name)
+    {
+        Host.SetMousePosition(Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position));
+        Host.SetMouseButton(0, true);
+        Run(1);
+        Host.SetMouseButton(0, false);
+        Run(1);
+    }
+
+    // The title clicked with no server answering: offline once the failure comes back, then the menu faded in.
+    static void ToMenu()
+    {
+        Host.LoadLevel("Lobby");
+        Run(2);
+        Click("Splash");
+        Assert.True(RunUntil(() => PhotonNetwork.offlineMode && GameObject.Find("NewGame").renderer.enabled
+            && GameObject.Find("Fade").renderer.material.color.a < 0.1f));
+    }
+
+    [Fact]
+    public void J1_NoServerFallsBackOfflineCreatesRoomAndLoadsLevelAfterFade()
+    {
+        PhotonNetwork.portOverride = FreePort();
+        try
+        {
+            ToMenu();
+            Click("NewGame");
+            Assert.True(GameObject.Find("Level1Button").renderer.enabled);
+            Click("Level1Button");
+            Assert.Matches(new Regex("^Level1DarkClutchesmyRoom[0-9]+$"), PhotonNetwork.room.name);
+            Assert.Equal("Lobby", Application.loadedLevelName);
+            Assert.True(RunUntil(() => Application.loadedLevelName == "Level1", 20000));
+        }
+        finally
+        {
+            PhotonNetwork.portOverride = 0;
+        }
+    }
+
+    // A level clicked before New or Join does nothing; offline there is no room to join.
+    [Fact]
+    public void LevelNeedsNewOrJoinAndJoinNeedsAnOpenRoom()
+    {
+        PhotonNetwork.portOverride = FreePort();
+        try
+        {
+            ToMenu();
+            Assert.False(GameObject.Find("Level1Button").renderer.enabled);
+            Click("Level1Button");
+            Assert.Null(PhotonNetwork.room);
+            Click("JoinGame");
+            Assert.True(GameObject.Find("Level1Button").renderer.enabled);
+            Click("Level1Button");
+            Run(120);
+            Assert.Null(PhotonNetwork.room);
+            Assert.Equal("Lobby", Application.loadedLevelName);
+        }
+        finally
+        {
+            PhotonNetwork.portOverride = 0;
+        }
+    }
+}
