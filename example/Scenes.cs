@@ -292,7 +292,7 @@ public static class Scenes
             ind.switchGlow.transform.parent = go.transform;
             ind.switchGlow.enabled = false;
             ind.switchAnimation = go.AddComponent<Animation>();
-            ind.switchAnimation.AddClip(Anim("SwitchPress", 0.25f), "SwitchPress");
+            ind.switchAnimation.clip = Anim("SwitchPress", 0.25f);
             ind.audio = go.AddComponent<AudioSource>();
             ind.audio.clip = Clip("SwitchClick", 0.2f);
             s.switchReceivers = new IActivateSwitch[] { ind, receiver };

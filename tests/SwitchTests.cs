@@ -92,9 +92,7 @@ public class SwitchTests : GameTest
         Assert.Same(ind.onMat, ind.switchRenderer.material);
         Assert.True(ind.switchGlow.enabled);
         Assert.Equal(1, ind.switchAnimation["SwitchPress"].speed);
-        // BLOCKED: example/Scenes.cs adds SwitchPress with AddClip but never sets it as the default clip, so
-        // SwitchIndicator's switchAnimation.Play() plays nothing; restore when mended:
-        // Assert.True(ind.switchAnimation.isPlaying);
+        Assert.True(ind.switchAnimation.isPlaying);
         Assert.True(ind.audio.isPlaying);
         Assert.False(Shown(gate.transform));
         Run(30);
