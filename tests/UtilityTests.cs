@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The movement code's hit filter and ray-line intersection (UtilityFunctions).
+// J37: the movement code's vector helpers (UtilityFunctions): sorting, conversions, the hit filter, ray-line intersection.
 public class UtilityTests : GameTest
 {
     static Collider Box(string name, float x, float y, string layer)
@@ -37,6 +37,24 @@ public class UtilityTests : GameTest
         int oneWay = (1 << LayerMask.NameToLayer("One-Way")) | (1 << LayerMask.NameToLayer("Line Collider"));
         RaycastHit[] valid = hits.ReduceToValid(oneWay, new[] { self });
         Assert.Equal(new[] { ceiling, oneWayBelow }, valid.Select(h => h.collider).OrderBy(c => -c.transform.position.y));
+    }
+
+    [Fact]
+    public void J37_HitsSortAndConvertAsTheMovementCodeUsesThem()
+    {
+        Collider near = Box("Near", 0, -2, "Static Platform"), far = Box("Far", 0, -5, "Static Platform");
+        RaycastHit[] hits = Physics.SphereCastAll(new Vector3(1.9f, 0, 0), 0.5f, Vector3.down, 10);
+        hits.OrderByDistance();
+        Assert.Equal(new[] { near, far }, hits.Select(h => h.collider));
+        Assert.Equal(1.0f, hits.MinDistance(), 2);
+        // A sphere meeting the box's corner reports a slanted normal; the surface normal is the face's.
+        RaycastHit corner = Physics.SphereCastAll(new Vector3(2.3f, 0, 0), 0.5f, Vector3.down, 10).First(h => h.collider == near);
+        Assert.True(corner.normal.x > 0.1f);
+        Assert.Equal(Vector3.up, corner.ConvertToSurfaceNormal(Vector3.down).normal);
+        Vector3 slide = new Vector3(3, -4, 0).ConvertToTangentalVelocity(new Vector3(1, 1, 0).normalized);
+        Assert.Equal(5, slide.magnitude, 3);
+        Assert.Equal(0, Vector3.Dot(slide, new Vector3(1, 1, 0)), 3);
+        Assert.Equal(25, UtilityFunctions.convertRange(5, 0, 10, 0, 50), 3);
     }
 
     // A ray from the origin along x against the line through (3, -1) with that direction.
