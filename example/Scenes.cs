@@ -75,7 +75,7 @@ public static class Scenes
         }
         // One level group locked on all sides: the camera holds still, framing it from (0, 6).
         float depth = 0.5f * Mathf.Max(24f, 48f * Screen.height / Screen.width) / Mathf.Tan(30f * Mathf.Deg2Rad);
-        CameraMotion camera = Cam(new Vector3(0f, 6f, -depth)).AddComponent<CameraMotion>();
+        Cam(new Vector3(0f, 6f, -depth)).AddComponent<CameraMotion>();
         GameObject group = Obj("LevelGroup", new Vector3(0f, 6f, 0f), null);
         group.tag = "LevelMarkerGroup";
         levelGroup lg = group.AddComponent<levelGroup>();
@@ -88,8 +88,8 @@ public static class Scenes
 
         GameObject spawn = Obj("SpawnPoint", new Vector3(-20f, 3f, 0f), null);
         new GameObject("RespawnController").AddComponent<RespawnController>().spawnPoint = spawn;
-        Spawner(1, halstein, new Vector3(-20f, 3f, 0f), camera);
-        Spawner(2, mitsi, new Vector3(-17f, 3f, 0f), camera);
+        Spawner(1, halstein, new Vector3(-20f, 3f, 0f));
+        Spawner(2, mitsi, new Vector3(-17f, 3f, 0f));
 
         Block("Ground", new Vector3(0f, -1f, 0f), new Vector3(48f, 2f, 2f), "Static Platform");
         Block("WallLeft", new Vector3(-24.5f, 6f, 0f), new Vector3(1f, 24f, 2f), "Static Platform");
@@ -130,7 +130,7 @@ public static class Scenes
         Launcher("RockLauncher", new Vector3(22f, 16f, 0f), new Vector3(-6f, 3f, 0f), rock, false, 4f);
         Launcher("SporeLauncher", new Vector3(-22f, 16f, 0f), new Vector3(6f, 3f, 0f), spore, true, 6f);
         Enemy("Flitzer", new Vector3(6f, 4.5f, 0f), Color.green, false).AddComponent<Flitzer>();
-        Enemy("Gummer", new Vector3(2f, 4.5f, 0f), purple, true).GetComponent<BasicEnemySticky>().clingStrength = 2.5f;
+        Enemy("Gummer", new Vector3(2f, 4.5f, 0f), purple, true);
         Block("Bouncer", new Vector3(11f, 0.5f, 0f), new Vector3(2f, 1f, 2f), "Static Platform").AddComponent<JumpOnBounce>().bounceSpeed = 20f;
         GameObject thrower = Obj("BoulderThrower", new Vector3(-2f, 10f, 0f), null);
         SwitchReceiver boulder = thrower.AddComponent<SwitchReceiver>();
@@ -201,13 +201,11 @@ public static class Scenes
         SphereCollider c = s.AddComponent<SphereCollider>();
         c.radius = 0.4f;
         c.isTrigger = true;
-        StickySporePhysics sp = s.AddComponent<StickySporePhysics>();
-        sp.radius = 0.4f;
-        sp.clingStrength = 2.5f;
+        s.AddComponent<StickySporePhysics>().radius = 0.4f;
         return s;
     }
 
-    static GameObject Cam(Vector3 position)
+    public static GameObject Cam(Vector3 position)
     {
         GameObject cam = Obj("Main Camera", position, null);
         cam.tag = "MainCamera";
@@ -215,12 +213,11 @@ public static class Scenes
         return cam;
     }
 
-    static void Spawner(int player, GameObject avatar, Vector3 position, CameraMotion camera)
+    static void Spawner(int player, GameObject avatar, Vector3 position)
     {
         SpawnByPlayer s = Obj("Spawn" + player, position, null).AddComponent<SpawnByPlayer>();
         s.playerID = player;
         s.spawn = avatar;
-        s.camera = camera;
     }
 
     // The altar: a trigger on "Draw Altar" with its view, the line renderer of both players and where the avatar stands.
@@ -233,7 +230,7 @@ public static class Scenes
         altar.AddComponent<PhotonView>();
         AltarTexture at = altar.AddComponent<AltarTexture>();
         at.emptyTexture = Tex("altarEmpty");
-        at.playerTextures = new Texture[] { Tex("altarPlayer1"), Tex("altarPlayer2"), Tex("altarPlayer3") };
+        at.playerTextures = new Texture[] { Tex("altarPlayer1"), Tex("altarPlayer2") };
         Obj("CharacterPosition", floor + Vector3.up, altar.transform);
         AltarLines lines = altar.AddComponent<AltarLines>();
         lines.startDraw = altar.AddComponent<AudioSource>();
@@ -362,7 +359,7 @@ public static class Scenes
         return rb;
     }
 
-    static GameObject Obj(string name, Vector3 position, Transform parent)
+    public static GameObject Obj(string name, Vector3 position, Transform parent)
     {
         GameObject go = new GameObject(name);
         go.transform.parent = parent;
@@ -404,7 +401,7 @@ public static class Scenes
         return t;
     }
 
-    static AudioClip Clip(string name, float length)
+    public static AudioClip Clip(string name, float length)
     {
         AudioClip c = new AudioClip();
         c.name = name;
@@ -412,7 +409,7 @@ public static class Scenes
         return c;
     }
 
-    static AnimationClip Anim(string name, float length)
+    public static AnimationClip Anim(string name, float length)
     {
         AnimationClip c = new AnimationClip();
         c.name = name;

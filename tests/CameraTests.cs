@@ -6,29 +6,13 @@ public class CameraTests : GameTest
 {
     static readonly float tan30 = Mathf.Tan(30f * Mathf.Deg2Rad);
 
-    static GameObject Obj(string name, Vector3 position, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.parent = parent;
-        go.transform.position = position;
-        return go;
-    }
-
-    static GameObject Cam(Vector3 position)
-    {
-        GameObject cam = Obj("Main Camera", position, null);
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>();
-        return cam;
-    }
-
     // A level group: its root and two corner children.
     static levelGroup Group(Vector3 root, Vector3 min, Vector3 max, bool left, bool right, bool top, bool bottom)
     {
-        GameObject g = Obj("Group", root, null);
+        GameObject g = Scenes.Obj("Group", root, null);
         g.tag = "LevelMarkerGroup";
-        Obj("Corner", min, g.transform);
-        Obj("Corner", max, g.transform);
+        Scenes.Obj("Corner", min, g.transform);
+        Scenes.Obj("Corner", max, g.transform);
         levelGroup lg = g.AddComponent<levelGroup>();
         lg.lockLeft = left;
         lg.lockRight = right;
@@ -37,19 +21,14 @@ public class CameraTests : GameTest
         return lg;
     }
 
-    static void AssertNear(Vector3 expected, Vector3 actual)
-    {
-        Assert.True(Vector3.Distance(expected, actual) < 0.05f, "expected " + expected + ", got " + actual);
-    }
-
     [Fact]
     public void J21_CameraFollowsBacksOffToFitAndClampsToLockedGroupEdges()
     {
-        CameraMotion cm = Cam(new Vector3(0f, 0f, -50f)).AddComponent<CameraMotion>();
+        CameraMotion cm = Scenes.Cam(new Vector3(0f, 0f, -50f)).AddComponent<CameraMotion>();
         Group(new Vector3(200f, 0f, 0f), new Vector3(190f, -5f, 0f), new Vector3(210f, 5f, 0f), false, false, false, false);
         levelGroup locked = Group(Vector3.zero, new Vector3(-10f, -5f, 0f), new Vector3(16f, 5f, 0f), true, true, true, true);
-        Transform halstein = Obj("Halstein", new Vector3(120f, 0f, 0f), null).transform;
-        Transform mitsi = Obj("Mitsi", new Vector3(170f, 0f, 0f), null).transform;
+        Transform halstein = Scenes.Obj("Halstein", new Vector3(120f, 0f, 0f), null).transform;
+        Transform mitsi = Scenes.Obj("Mitsi", new Vector3(170f, 0f, 0f), null).transform;
         cm.SetFollowTarget(halstein, 1);
         Run(1);
         // The group's bounds and average include its root.
@@ -60,16 +39,16 @@ public class CameraTests : GameTest
         Assert.Equal(5f, locked.maxY.y);
         // One avatar outside every group, the nearest unlocked: centred, 25 units of border each side.
         Run(900);
-        AssertNear(new Vector3(120f, 0f, -25f / tan30), cm.transform.position);
+        Near(new Vector3(120f, 0f, -25f / tan30), cm.transform.position, 0.05f);
         // Both: centred between them, backed off until the width (100) fits the aspect.
         cm.SetFollowTarget(mitsi, 2);
         Run(900);
-        AssertNear(new Vector3(145f, 0f, -0.5f * 100f * 768f / 1024f / tan30), cm.transform.position);
+        Near(new Vector3(145f, 0f, -0.5f * 100f * 768f / 1024f / tan30), cm.transform.position, 0.05f);
         // Both inside the locked group: the view is its bounds, 26 by 10, fitted to the aspect.
         halstein.position = new Vector3(-4f, 0f, 0f);
         mitsi.position = new Vector3(4f, 1f, 0f);
         Run(900);
-        AssertNear(new Vector3(3f, 0f, -0.5f * 26f * 768f / 1024f / tan30), cm.transform.position);
+        Near(new Vector3(3f, 0f, -0.5f * 26f * 768f / 1024f / tan30), cm.transform.position, 0.05f);
     }
 
     // One avatar at the origin inside a group spanning x -10..30, y -30..5: a locked edge is the group's edge, an
@@ -80,17 +59,17 @@ public class CameraTests : GameTest
     [InlineData(false, true, 2.5f, -12.5f, 55f * 0.75f)]
     public void CameraEdgesFollowTheGroupLocks(bool lockLeft, bool lockTopBottom, float x, float y, float height)
     {
-        CameraMotion cm = Cam(new Vector3(0f, 0f, -50f)).AddComponent<CameraMotion>();
+        CameraMotion cm = Scenes.Cam(new Vector3(0f, 0f, -50f)).AddComponent<CameraMotion>();
         Group(Vector3.zero, new Vector3(-10f, -30f, 0f), new Vector3(30f, 5f, 0f), lockLeft, false, lockTopBottom, lockTopBottom);
-        cm.SetFollowTarget(Obj("Mitsi", Vector3.zero, null).transform, 2);
+        cm.SetFollowTarget(Scenes.Obj("Mitsi", Vector3.zero, null).transform, 2);
         Run(900);
-        AssertNear(new Vector3(x, y, -0.5f * height / tan30), cm.transform.position);
+        Near(new Vector3(x, y, -0.5f * height / tan30), cm.transform.position, 0.05f);
     }
 
     // A culled object: its animation is the behaviour it pauses; a body moving right.
     static CullSimulation Culled(string name, Vector3 position, Transform parent)
     {
-        GameObject go = Obj(name, position, parent);
+        GameObject go = Scenes.Obj(name, position, parent);
         Rigidbody rb = go.AddComponent<Rigidbody>();
         rb.useGravity = false;
         rb.velocity = Vector3.right;
@@ -106,9 +85,9 @@ public class CameraTests : GameTest
         CullSimulation solo = null, a = null, b = null;
         Host.RegisterScene("Cull", () =>
         {
-            Cam(new Vector3(0f, 0f, -10f));
+            Scenes.Cam(new Vector3(0f, 0f, -10f));
             solo = Culled("Solo", new Vector3(0f, 2f, 0f), null);
-            GameObject group = Obj("Group", Vector3.zero, null);
+            GameObject group = Scenes.Obj("Group", Vector3.zero, null);
             a = Culled("A", Vector3.zero, group.transform);
             b = Culled("B", new Vector3(1f, 0f, 0f), group.transform);
             group.AddComponent<SimulationGroup>();

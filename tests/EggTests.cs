@@ -12,13 +12,11 @@ public class EggTests : GameTest
     void Level()
     {
         Solo("Tutorial");
-        avatar = GameObject.Find("Halstein(Clone)").transform;
+        avatar = Avatar();
         hands = avatar.GetComponent<PlayerHands>();
         egg = Find<EggPhysics>("Egg");
         Run(60);
     }
-
-    static void Near(Vector3 want, Vector3 got, float tolerance = 0.01f) => Assert.True((want - got).magnitude < tolerance, want + " != " + got);
 
     static float Deg(float a) => (a % 360 + 360) % 360;
 
@@ -34,20 +32,17 @@ public class EggTests : GameTest
         Host.SetKey(KeyCode.RightArrow, false);
         Run(30);
         Assert.False(hands.isEmpty());
-        Near(hands.hands.position, egg.transform.position);
+        Near(hands.hands.position, egg.transform.position, 0.01f);
         // A drag of (3, 3) from the avatar: 4.24 units throw at 10 + 3.24 / 7 * 25 = 21.6 u/s, 45° up.
         Vector3 from = avatar.position;
-        Host.SetMousePosition(Camera.main.WorldToScreenPoint(from));
-        Host.SetMouseButton(0, true);
+        Press(0, Pt(from));
         for (int i = 1; i <= 4; i++)
         {
+            Host.SetMousePosition(Pt(from + new Vector3(3, 3, 0) * i / 4f));
             Run(1);
-            Host.SetMousePosition(Camera.main.WorldToScreenPoint(from + new Vector3(3, 3, 0) * i / 4f));
         }
-        Run(1);
         Assert.False(hands.isEmpty());
-        Host.SetMouseButton(0, false);
-        Run(1);
+        Release(0);
         Assert.True(hands.isEmpty());
         Near(new Vector3(15.28f, 15.28f, 0), egg.rigidbody.velocity, 0.05f);
         Run(30);
@@ -84,7 +79,7 @@ public class EggTests : GameTest
         Level();
         hands.photonView.RPC("HoldEgg", PhotonTargets.All, egg.photonView.viewID.ID);
         Run(1);
-        Near(hands.hands.position, egg.transform.position);
+        Near(hands.hands.position, egg.transform.position, 0.01f);
         // Let go without speed: it drops through the avatar, still touching it.
         hands.photonView.RPC("ThrowEgg", PhotonTargets.All, Vector3.up, 0f, PhotonNetwork.time);
         Run(27);
@@ -110,7 +105,7 @@ public class EggTests : GameTest
         Run(10);
         Assert.False(enemy.CanGrab());
         Assert.True(hands.isEmpty());
-        Near(enemy.transform.position, egg.transform.position);
-        Near(Vector3.zero, egg.rigidbody.velocity);  // held: no fall
+        Near(enemy.transform.position, egg.transform.position, 0.01f);
+        Near(Vector3.zero, egg.rigidbody.velocity, 0.01f);  // held: no fall
     }
 }

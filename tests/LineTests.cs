@@ -51,8 +51,6 @@ public class LineTests : GameTest
 
     static int Segments(MeshFilter f) => f.mesh.triangles.Length / 6;
 
-    static void Near(Vector3 want, Vector3 got) => Assert.True((want - got).magnitude < 1e-3f, want + " != " + got);
-
     [Fact]
     public void J6_SplitPoolLinesKeepEachPlayersLineInItsOwnMeshTrimmedPast18()
     {
@@ -113,7 +111,7 @@ public class LineTests : GameTest
     {
         CommanderLineRenderer l = Lines<CommanderLineRenderer>();
         // Offline the local player is 1: a drag in the altar draws the altar's line, not the commander's.
-        Transform avatar = GameObject.Find("Halstein(Clone)").transform;
+        Transform avatar = Avatar();
         Run(60);
         Host.SetKey(KeyCode.RightArrow, true);
         for (int i = 0; i < 120 && avatar.position.x < -12.3f; i++)
@@ -122,9 +120,11 @@ public class LineTests : GameTest
         }
         Host.SetKey(KeyCode.RightArrow, false);
         Run(30);
-        Drag(avatar.position, avatar.position);
+        Drag(avatar.position, Vector3.zero, 8);
+        Run(1);
         Assert.True(Find<AltarTexture>("Altar").playerInside);
-        Drag(new Vector3(-8, 8, 0), new Vector3(0, 8, 0));
+        Drag(new Vector3(-8, 8, 0), new Vector3(1, 0, 0), 8);
+        Run(1);
         Assert.NotEqual(0, Segments(Find<MeshFilter>("Player1Line")));
         MeshFilter f = l.GetComponent<MeshFilter>();
         Assert.Empty(f.mesh.vertices);
@@ -134,19 +134,6 @@ public class LineTests : GameTest
         Assert.Equal(13, Segments(f));
         Near(new Vector3(-16, 14.5f, 0), f.mesh.vertices[0]);
         Assert.Equal(13, Colliders(14, "Line Collider").Length);
-    }
-
-    // Mouse 0 pressed at one world point and dragged to another in steps.
-    static void Drag(Vector3 from, Vector3 to)
-    {
-        Host.SetMouseButton(0, true);
-        for (int i = 0; i <= 8; i++)
-        {
-            Host.SetMousePosition(Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, i / 8f)));
-            Run(1);
-        }
-        Host.SetMouseButton(0, false);
-        Run(2);
     }
 
     [Fact]

@@ -1,8 +1,6 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -18,25 +16,9 @@ public class LobbyTests : GameTest
         return port;
     }
 
-    // Runs frames (the network answers on its own thread) until done or the wall-clock limit.
-    static bool RunUntil(System.Func<bool> done, int ms = 8000)
-    {
-        Stopwatch w = Stopwatch.StartNew();
-        while (!done() && w.ElapsedMilliseconds < ms)
-        {
-            Host.Frame(Dt);
-            Thread.Sleep(1);
-        }
-        return done();
-    }
-
     static void Click(string name)
     {
-        Host.SetMousePosition(Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position));
-        Host.SetMouseButton(0, true);
-        Run(1);
-        Host.SetMouseButton(0, false);
-        Run(1);
+        Tap(Pt(GameObject.Find(name).transform.position));
     }
 
     // The title clicked with no server answering: offline once the failure comes back, then the menu faded in.
@@ -46,7 +28,7 @@ public class LobbyTests : GameTest
         Run(2);
         Click("Splash");
         Assert.True(RunUntil(() => PhotonNetwork.offlineMode && GameObject.Find("NewGame").renderer.enabled
-            && GameObject.Find("Fade").renderer.material.color.a < 0.1f));
+            && GameObject.Find("Fade").renderer.material.color.a < 0.1f, 8000));
     }
 
     [Fact]

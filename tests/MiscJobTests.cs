@@ -9,49 +9,26 @@ public class MiscJobTests : GameTest
     // Pixels a world unit at depth 10 for the default camera (fov 60, 768 high).
     static readonly float PxPerUnit = 384f / (10f * Mathf.Tan(30f * Mathf.Deg2Rad));
 
-    static Camera Cam()
-    {
-        GameObject go = Obj("Main Camera", new Vector3(0f, 0f, -10f), null);
-        go.tag = "MainCamera";
-        return go.AddComponent<Camera>();
-    }
-
-    static GameObject Obj(string name, Vector3 position, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.parent = parent;
-        go.transform.position = position;
-        return go;
-    }
-
     static GameObject Shape(string name, Vector3 position, Transform parent)
     {
-        GameObject go = Obj(name, position, parent);
+        GameObject go = Scenes.Obj(name, position, parent);
         go.AddComponent<MeshFilter>();
         go.AddComponent<MeshRenderer>();
         return go;
     }
 
-    static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-    {
-        Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + ", got " + actual);
-    }
-
     static void Mouse(Vector3 down, Vector3 up)
     {
-        Host.SetMousePosition(down);
-        Host.SetMouseButton(0, true);
-        Run(1);
+        Press(0, down);
         Host.SetMousePosition(up);
-        Host.SetMouseButton(0, false);
-        Run(1);
+        Release(0);
     }
 
     [Fact]
     public void J26_AClickWithoutDragPingsAtTheClickedPoint()
     {
         PhotonNetwork.offlineMode = true;
-        Cam();
+        Scenes.Cam(new Vector3(0f, 0f, -10f));
         new GameObject("Pinger").AddComponent<PingHandler>().pingEffect = (GameObject)Resources.Load("Ping");
         Mouse(new Vector3(100f, 100f, 0f), new Vector3(300f, 300f, 0f));  // a drag: no ping
         Assert.Null(GameObject.Find("Ping(Clone)"));
@@ -67,10 +44,10 @@ public class MiscJobTests : GameTest
     [InlineData(3f, 100f, 512f + 3f * 66.5108f - 20f, 748f)]
     public void J27_ArrowPointsToAnOffScreenTargetFromTheEdge(float x, float y, float screenX, float screenY)
     {
-        Camera cam = Cam();
-        GameObject arrow = Obj("Arrow", new Vector3(0f, 0f, 2f), null);
+        Camera cam = Scenes.Cam(new Vector3(0f, 0f, -10f)).GetComponent<Camera>();
+        GameObject arrow = Scenes.Obj("Arrow", new Vector3(0f, 0f, 2f), null);
         GameObject tip = Shape("Tip", new Vector3(0f, 0f, 2f), arrow.transform);
-        GameObject target = Obj("Target", new Vector3(1f, 1f, 0f), null);
+        GameObject target = Scenes.Obj("Target", new Vector3(1f, 1f, 0f), null);
         ScreenArrow sa = target.AddComponent<ScreenArrow>();
         sa.arrow = arrow;
         sa.SetTarget(target.transform);
@@ -117,7 +94,7 @@ public class MiscJobTests : GameTest
     [Fact]
     public void J29_TargetCyclesThroughItsLocationsWhenTheEggComes()
     {
-        GameObject egg = Obj("Egg", new Vector3(50f, 0f, 0f), null);
+        GameObject egg = Scenes.Obj("Egg", new Vector3(50f, 0f, 0f), null);
         targetLocation target = new GameObject("Target").AddComponent<targetLocation>();
         Vector3[] at = { new Vector3(0f, 0f, 0f), new Vector3(10f, 0f, 0f), new Vector3(10f, 5f, 0f) };
         target.targetLocations = at;
@@ -134,14 +111,6 @@ public class MiscJobTests : GameTest
         Near(at[1], target.transform.position);
     }
 
-    static AudioClip Clip(string name)
-    {
-        AudioClip c = new AudioClip();
-        c.name = name;
-        c.length = 5f;
-        return c;
-    }
-
     [Fact]
     public void J30_SoundMessagesPlayTheChosenClipWithItsVolumeAndLoop()
     {
@@ -149,7 +118,7 @@ public class MiscJobTests : GameTest
         GameObject go = new GameObject("Sound");
         SoundTriggerTest st = go.AddComponent<SoundTriggerTest>();
         AudioSource src = st.source = go.AddComponent<AudioSource>();
-        AudioClip a = Clip("a"), b = Clip("b"), c = Clip("c");
+        AudioClip a = Scenes.Clip("a", 5f), b = Scenes.Clip("b", 5f), c = Scenes.Clip("c", 5f);
         st.soundBytes = new[] { new SoundTriggerTest.Clip(a), new SoundTriggerTest.Clip(b) { loop = true, volume = 0.4f } };
         st.sounds = new[]
         {
@@ -252,9 +221,9 @@ public class MiscJobTests : GameTest
 
     static GameObject Group()
     {
-        GameObject g = Obj("Group", Vector3.zero, null);
-        Obj("C1", new Vector3(-3f, 1f, 0f), g.transform);
-        Obj("C2", new Vector3(4f, -2f, 0f), g.transform);
+        GameObject g = Scenes.Obj("Group", Vector3.zero, null);
+        Scenes.Obj("C1", new Vector3(-3f, 1f, 0f), g.transform);
+        Scenes.Obj("C2", new Vector3(4f, -2f, 0f), g.transform);
         g.AddComponent<levelGroup>().lockBottom = true;
         return g;
     }
@@ -262,11 +231,11 @@ public class MiscJobTests : GameTest
     // The launcher's and the receiver's arcs: power handle (1, 2, 3) times 2 gives (2, 4, 0), under 45 u/s².
     static void Launchers(bool arc)
     {
-        RockLauncher rl = Obj("Launcher", Vector3.zero, null).AddComponent<RockLauncher>();
-        rl.powerHandle = Obj("Handle", new Vector3(1f, 2f, 3f), rl.transform).transform;
+        RockLauncher rl = Scenes.Obj("Launcher", Vector3.zero, null).AddComponent<RockLauncher>();
+        rl.powerHandle = Scenes.Obj("Handle", new Vector3(1f, 2f, 3f), rl.transform).transform;
         rl.powerMult = 2f;
         rl.displayArc = arc;
-        SwitchReceiver sr = Obj("Receiver", Vector3.zero, null).AddComponent<SwitchReceiver>();
+        SwitchReceiver sr = Scenes.Obj("Receiver", Vector3.zero, null).AddComponent<SwitchReceiver>();
         sr.powerHandle = rl.powerHandle;
         sr.powerMult = 2f;
         sr.boulder = true;
@@ -277,8 +246,8 @@ public class MiscJobTests : GameTest
     public void J35_EditorViewsDrawFromTheCurrentValues()
     {
         Host.isEditor = true;
-        TestTangent tt = Obj("Tangent", new Vector3(2f, 1f, 0f), null).AddComponent<TestTangent>();
-        tt.startPos = Obj("Start", Vector3.zero, null).transform;
+        TestTangent tt = Scenes.Obj("Tangent", new Vector3(2f, 1f, 0f), null).AddComponent<TestTangent>();
+        tt.startPos = Scenes.Obj("Start", Vector3.zero, null).transform;
         tt.normal = Vector3.up;
         List<DebugLine> lines = Drawn();
         Assert.Equal(3, lines.Count);

@@ -117,7 +117,7 @@ public class NetworkTests : GameTest
     // The lobby's menu objects on screen, from the Lobby scene built here as the example builds it.
     static string[] Click(string name)
     {
-        Vector3 s = Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position);
+        Vector3 s = Pt(GameObject.Find(name).transform.position);
         string at = (int)s.x + " " + (int)s.y;
         return new[] { "mouse 0 down " + at, "wait 2", "mouse 0 up " + at, "wait 2" };
     }
@@ -192,17 +192,6 @@ public class NetworkTests : GameTest
         }
     }
 
-    static bool RunUntil(Func<bool> done, int ms = 10000)
-    {
-        var w = Stopwatch.StartNew();
-        while (!done() && w.ElapsedMilliseconds < ms)
-        {
-            Host.Frame(Dt);
-            Thread.Sleep(1);
-        }
-        return done();
-    }
-
     // The peer creates a room and so is its master (actor 1); before this client joins it as actor 2, `early` runs.
     static void JoinPeersRoom(Peer peer, int port, Action<double> early)
     {
@@ -235,20 +224,13 @@ public class NetworkTests : GameTest
         return no;
     }
 
-    static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-    {
-        Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + ", got " + actual);
-    }
-
     [Fact]
     public void J24_OwnersArrowKeysPushItsBody()
     {
         PhotonNetwork.offlineMode = true;
         Rigidbody rb = Spirit(out Transform visible).rigidbody;
         Run(1);
-        Host.SetKey(KeyCode.RightArrow, true);
-        Run(60);  // 1 u/s² for the 50 physics steps of a second
-        Host.SetKey(KeyCode.RightArrow, false);
+        Hold(KeyCode.RightArrow, 60);  // 1 u/s² for the 50 physics steps of a second
         Near(new Vector3(1f, 0f, 0f), rb.velocity);
         Near(new Vector3(0.51f, 0f, 0f), rb.position);
         Host.SetKey(KeyCode.UpArrow, true);
@@ -322,10 +304,7 @@ public class NetworkTests : GameTest
         GameObject go = new GameObject("Animated");
         go.AddComponent<PhotonView>();
         Animation anim = go.AddComponent<Animation>();
-        AnimationClip clip = new AnimationClip();
-        clip.name = "Spin";
-        clip.length = 10f;
-        anim.clip = clip;
+        anim.clip = Scenes.Anim("Spin", 10f);
         NetAnimation na = go.AddComponent<NetAnimation>();
         na.myAnim = anim;
         na.startTime = startTime;

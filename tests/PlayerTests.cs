@@ -4,18 +4,6 @@ using Xunit;
 // J2 level start and spawn, J3 platforming, J20 stun and respawn: the example's levels, offline.
 public class PlayerTests : GameTest
 {
-    static Transform Avatar()
-    {
-        return GameObject.Find("Halstein(Clone)").transform;
-    }
-
-    static void Hold(KeyCode key, int frames)
-    {
-        Host.SetKey(key, true);
-        Run(frames);
-        Host.SetKey(key, false);
-    }
-
     // Two fingers down at once: one gesture of two touches, a jump.
     static void Jump()
     {

@@ -13,7 +13,7 @@ public class ProjectileTests : GameTest
     void Level()
     {
         Solo("Tutorial");
-        avatar = GameObject.Find("Halstein(Clone)").GetComponent<PlatformPhysics>();
+        avatar = Avatar().GetComponent<PlatformPhysics>();
         Run(60);
     }
 
@@ -216,7 +216,7 @@ public class ProjectileTests : GameTest
         GameObject pad = new GameObject("Pad", typeof(JumpOnBounce)) { layer = LayerMask.NameToLayer("Static Platform") };
         pad.transform.position = new Vector3(-20, 0.25f, 0);
         pad.AddComponent<BoxCollider>().size = new Vector3(2, 0.5f, 2);
-        Transform t = GameObject.Find("Halstein(Clone)").transform;
+        Transform t = Avatar();
         float low = 9, high = 0;
         for (int i = 0; i < 90; i++)
         {

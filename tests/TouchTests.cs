@@ -5,38 +5,9 @@ using Xunit;
 // finger, mouse 1 a second finger; positions are screen points of world points on the z = 0 plane.
 public class TouchTests : GameTest
 {
-    static Transform Avatar()
-    {
-        return GameObject.Find("Halstein(Clone)").transform;
-    }
-
-    static Vector3 Pt(Vector3 world)
-    {
-        return Camera.main.WorldToScreenPoint(world);
-    }
-
     static TouchManager Touch()
     {
         return Find<TouchManager>("TouchManager");
-    }
-
-    static void Press(int button, Vector3 screen)
-    {
-        Host.SetMousePosition(screen);
-        Host.SetMouseButton(button, true);
-        Run(1);
-    }
-
-    static void Release(int button)
-    {
-        Host.SetMouseButton(button, false);
-        Run(1);
-    }
-
-    static void Tap(Vector3 screen)
-    {
-        Press(0, screen);
-        Release(0);
     }
 
     // Walks with the arrow keys until past x, then lets the avatar come to rest.
@@ -94,18 +65,6 @@ public class TouchTests : GameTest
         Tap(Pt(a.position));
         Assert.Equal(RigidbodyConstraints.FreezePositionZ, a.rigidbody.constraints);
         Assert.True(a.collider.enabled);
-    }
-
-    // Drags mouse 0 from world point `from` in n steps of `step`.
-    static void Drag(Vector3 from, Vector3 step, int n)
-    {
-        Press(0, Pt(from));
-        for (int i = 1; i <= n; i++)
-        {
-            Host.SetMousePosition(Pt(from + step * i));
-            Run(1);
-        }
-        Release(0);
     }
 
     static int Count<T>()

@@ -99,10 +99,8 @@ sealed class PhotonLink
             case float f: return new JsonObject { ["f"] = Num(f) };
             case double d: return new JsonObject { ["d"] = Num(d) };
             case bool b: return new JsonObject { ["b"] = b };
-            case string s: return new JsonObject { ["s"] = s };
             case Vector3 v: return new JsonObject { ["v"] = new JsonArray(Num(v.x), Num(v.y), Num(v.z)) };
             case Quaternion q: return new JsonObject { ["q"] = new JsonArray(Num(q.x), Num(q.y), Num(q.z), Num(q.w)) };
-            case int[] a: return new JsonObject { ["ia"] = new JsonArray(a.Select(x => (JsonNode)x).ToArray()) };
             case object[] a: return new JsonObject { ["o"] = new JsonArray(a.Select(Encode).ToArray()) };
         }
         throw new ArgumentException("Photon can't send a value of type " + o.GetType());
@@ -121,10 +119,8 @@ sealed class PhotonLink
             case "f": return Flt(v);
             case "d": return Dbl(v);
             case "b": return (bool)v;
-            case "s": return (string)v;
             case "v": return new Vector3(F(v, 0), F(v, 1), F(v, 2));
             case "q": return new Quaternion(F(v, 0), F(v, 1), F(v, 2), F(v, 3));
-            case "ia": return v.AsArray().Select(x => (int)x).ToArray();
             case "o": return v.AsArray().Select(Decode).ToArray();
         }
         throw new ArgumentException("Photon can't read a value of type " + k);

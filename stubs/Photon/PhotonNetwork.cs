@@ -23,7 +23,6 @@ public static class PhotonNetwork
     static bool offline, joining, haveClock;
     static PhotonLink link;
     static ConnectionState state;
-    static PeerState detailed;
     static PhotonPlayer local;
     static Room current;
     static RoomInfo[] rooms;
@@ -52,7 +51,6 @@ public static class PhotonNetwork
         link = null;
         offline = joining = haveClock = false;
         state = ConnectionState.Disconnected;
-        detailed = PeerState.Uninitialized;
         local = new PhotonPlayer(true, -1, "");
         current = null;
         rooms = new RoomInfo[0];
@@ -87,9 +85,6 @@ public static class PhotonNetwork
     }
 
     public static ConnectionState connectionState => offline ? ConnectionState.Connected : state;
-
-    public static PeerState connectionStateDetailed =>
-        offline ? (current != null ? PeerState.Joined : PeerState.ConnectedToMaster) : detailed;
 
     public static bool connected => connectionState == ConnectionState.Connected;
 
@@ -147,7 +142,6 @@ public static class PhotonNetwork
             port = portOverride;
         }
         state = ConnectionState.Connecting;
-        detailed = PeerState.Connecting;
         link = new PhotonLink(host, port);
     }
 
@@ -189,14 +183,12 @@ public static class PhotonNetwork
         }
         op["name"] = local.name;
         joining = true;
-        detailed = PeerState.Joining;
         link.Send(op);
     }
 
     static void Joined(JsonObject m)
     {
         joining = false;
-        detailed = PeerState.Joined;
         local.ID = (int)m["actor"];
         current = new Room((string)m["room"], (int)m["max"]) { masterId = (int)m["master"] };
         foreach (JsonNode p in m["players"].AsArray())
@@ -227,12 +219,7 @@ public static class PhotonNetwork
 
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
     {
-        return Instantiate(prefabName, position, rotation, group, null);
-    }
-
-    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
-    {
-        return Spawn(prefabName, position, rotation, data, local.ID);
+        return Spawn(prefabName, position, rotation, null, local.ID);
     }
 
     public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
@@ -334,7 +321,7 @@ public static class PhotonNetwork
         }
         if (target == PhotonTargets.All || target == PhotonTargets.AllBuffered || toMaster && isMasterClient)
         {
-            Call(view, method, args, local, time);
+            Call(view, method, args);
         }
     }
 
@@ -343,39 +330,20 @@ public static class PhotonNetwork
     // Online in a room: to the others (or the master), buffered for later joiners when the target says so.
     static void Send(JsonObject ev, PhotonTargets target, int owner)
     {
-        ev["ts"] = time;
         bool buffered = target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered;
         link.Send(new JsonObject { ["op"] = "ev", ["to"] = target == PhotonTargets.MasterClient ? "m" : "o",
             ["buf"] = buffered, ["own"] = owner, ["d"] = ev });
     }
 
-    static void Call(PhotonView view, string method, object[] args, PhotonPlayer sender, double ts)
+    static void Call(PhotonView view, string method, object[] args)
     {
         bool found = false;
         foreach (UnityEngine.MonoBehaviour mb in view.GetComponents<UnityEngine.MonoBehaviour>())
         {
-            foreach (MethodInfo m in Methods(mb.GetType(), method))
+            foreach (MethodInfo m in Methods(mb.GetType(), method).Where(m => m.GetParameters().Length == args.Length))
             {
-                ParameterInfo[] ps = m.GetParameters();
-                object[] call = (object[])args.Clone();
-                if (ps.Length == args.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo))
-                {
-                    call = args.Append(new PhotonMessageInfo(sender, ts, view)).ToArray();
-                }
-                else if (ps.Length != args.Length)
-                {
-                    continue;
-                }
-                for (int i = 0; i < ps.Length; i++)
-                {
-                    Type t = ps[i].ParameterType;
-                    if (call[i] is IConvertible && t.IsPrimitive && !t.IsInstanceOfType(call[i]))
-                    {
-                        call[i] = Convert.ChangeType(call[i], t);
-                    }
-                }
                 found = true;
-                m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, call, null);
+                m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, args, null);
                 break;
             }
         }
@@ -409,16 +377,15 @@ public static class PhotonNetwork
     }
 
     // A failing view is logged, as the engine logs a failing script, and the others go on.
-    static void Serialize(PhotonView view, PhotonStream stream, PhotonMessageInfo info)
+    static void Serialize(PhotonView view, PhotonStream stream)
     {
         try
         {
-            foreach (UnityEngine.MonoBehaviour mb in view.observed is UnityEngine.MonoBehaviour o
-                ? new[] { o } : view.GetComponents<UnityEngine.MonoBehaviour>())
+            foreach (UnityEngine.MonoBehaviour mb in view.GetComponents<UnityEngine.MonoBehaviour>())
             {
                 foreach (MethodInfo m in Methods(mb.GetType(), "OnPhotonSerializeView").Where(m => m.GetParameters().Length == 2))
                 {
-                    m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, new object[] { stream, info }, null);
+                    m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, new object[] { stream, new PhotonMessageInfo() }, null);
                 }
             }
         }
@@ -454,7 +421,7 @@ public static class PhotonNetwork
                 if (v && v.isMine && v.gameObject.activeInHierarchy)
                 {
                     var values = new List<object>();
-                    Serialize(v, new PhotonStream(true, values), new PhotonMessageInfo(local, time, v));
+                    Serialize(v, new PhotonStream(true, values));
                     if (values.Count > 0)
                     {
                         list.Add(new JsonObject { ["v"] = v.viewID.ID, ["a"] = PhotonLink.Encode(values.ToArray()) });
@@ -489,7 +456,6 @@ public static class PhotonNetwork
                 current = null;
                 joining = false;
                 state = ConnectionState.Disconnected;
-                detailed = PeerState.Disconnected;
                 if (wasUp)
                 {
                     Broadcast("OnDisconnectedFromPhoton", null);
@@ -501,7 +467,6 @@ public static class PhotonNetwork
                 break;
             case "welcome":
                 state = ConnectionState.Connected;
-                detailed = PeerState.JoinedLobby;
                 break;
             case "rooms":
                 rooms = m["l"].AsArray().Select(r => new RoomInfo((string)r[0], (int)r[1], (int)r[2])).ToArray();
@@ -511,9 +476,7 @@ public static class PhotonNetwork
                 return true;
             case "failed":
                 joining = false;
-                detailed = PeerState.JoinedLobby;
                 Debug.LogWarning("PhotonNetwork: " + m["op"] + " failed: " + m["msg"]);
-                Broadcast((string)m["op"] == "create" ? "OnPhotonCreateRoomFailed" : "OnPhotonJoinRoomFailed", null);
                 break;
             case "enter":
                 current?.Add(new PhotonPlayer(false, (int)m["id"], (string)m["name"]));
@@ -531,15 +494,14 @@ public static class PhotonNetwork
                 }
                 break;
             case "ev":
-                Event(m["d"].AsObject(), Player((int)m["from"]));
+                Event(m["d"].AsObject());
                 break;
         }
         return false;
     }
 
-    static void Event(JsonObject d, PhotonPlayer sender)
+    static void Event(JsonObject d)
     {
-        double ts = (double)d["ts"];
         switch ((string)d["k"])
         {
             case "rpc":
@@ -549,7 +511,7 @@ public static class PhotonNetwork
                     Debug.LogWarning("PhotonNetwork: RPC " + d["m"] + " for missing view " + d["v"]);
                     return;
                 }
-                Call(view, (string)d["m"], (object[])PhotonLink.Decode(d["a"]), sender, ts);
+                Call(view, (string)d["m"], (object[])PhotonLink.Decode(d["a"]));
                 break;
             case "inst":
                 if (!(Resources.Load((string)d["p"]) is GameObject prefab))
@@ -575,7 +537,7 @@ public static class PhotonNetwork
                     if (v != null && !v.isMine)
                     {
                         var values = ((object[])PhotonLink.Decode(e["a"])).ToList();
-                        Serialize(v, new PhotonStream(false, values), new PhotonMessageInfo(sender, ts, v));
+                        Serialize(v, new PhotonStream(false, values));
                     }
                 }
                 break;

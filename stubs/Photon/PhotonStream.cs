@@ -1,5 +1,5 @@
 // Stand-in for Photon Unity Networking's PhotonStream and PhotonMessageInfo: the values a view's
-// OnPhotonSerializeView writes or reads, and who sent a message when.
+// OnPhotonSerializeView writes or reads.
 using System.Collections.Generic;
 
 public class PhotonStream
@@ -26,18 +26,7 @@ public class PhotonStream
     }
 }
 
+// Nothing in the game reads it: only the parameter type of OnPhotonSerializeView.
 public class PhotonMessageInfo
 {
-    public PhotonMessageInfo(PhotonPlayer sender, double timestamp, PhotonView photonView)
-    {
-        this.sender = sender;
-        this.timestamp = timestamp;
-        this.photonView = photonView;
-    }
-
-    public PhotonPlayer sender { get; }
-
-    public double timestamp { get; }
-
-    public PhotonView photonView { get; }
 }

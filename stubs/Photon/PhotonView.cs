@@ -14,7 +14,6 @@ public struct PhotonViewID
 
 public class PhotonView : Photon.MonoBehaviour
 {
-    public Component observed;  // the script whose OnPhotonSerializeView runs; null: every script of the object
     int id;
     int ownerId;                // actor number; 0: a scene or room object, owned by the master client
     object[] data;

@@ -108,18 +108,12 @@ namespace UnityEngine
             set
             {
                 defaultClip = value;
-                if (value != null && this[value.name] == null) AddClip(value, value.name);
+                if (value != null && this[value.name] == null) states.Add(new AnimationState(value.name, value));
             }
         }
 
         // The state of the clip added under that name, or null.
         public AnimationState this[string name] => states.Find(s => s.name == name);
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            states.RemoveAll(s => s.name == newName);
-            states.Add(new AnimationState(newName, clip));
-        }
 
         public bool isPlaying => states.Exists(s => s.isPlaying);
 

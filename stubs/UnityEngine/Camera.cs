@@ -4,15 +4,9 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
+        public float fov = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
-
-        public float fov
-        {
-            get => fieldOfView;
-            set => fieldOfView = value;
-        }
 
         // The first enabled camera on an active scene object tagged MainCamera.
         public static Camera main
@@ -28,7 +22,7 @@ namespace UnityEngine
 
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public float aspect => (float)Screen.width / Screen.height;
-        float halfHeight => Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+        float halfHeight => Mathf.Tan(fov * Mathf.Deg2Rad / 2f);
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {

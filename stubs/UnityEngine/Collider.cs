@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Collider: the base of the box, sphere and capsule colliders (enabled, isTrigger,
-// bounds, attachedRigidbody, Raycast). Each collider hands Physics its world shape: an oriented box, or a core point
+// bounds, Raycast). Each collider hands Physics its world shape: an oriented box, or a core point
 // or segment with a radius.
 using System;
 
@@ -25,7 +25,7 @@ namespace UnityEngine
         public Bounds bounds => Shape().Bounds();
 
         // Its own rigidbody or its nearest parent's.
-        public Rigidbody attachedRigidbody
+        internal Rigidbody attachedRigidbody
         {
             get
             {

@@ -9,7 +9,5 @@ namespace UnityEngine
         }
 
         public Collider collider { get; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 }

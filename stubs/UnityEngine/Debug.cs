@@ -32,12 +32,6 @@ namespace UnityEngine
         int mask;
         static Dictionary<string, int> layers;
 
-        public int value
-        {
-            get => mask;
-            set => mask = value;
-        }
-
         public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
 

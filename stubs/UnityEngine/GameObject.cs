@@ -20,8 +20,6 @@ namespace UnityEngine
             AddComponent(typeof(Transform));
         }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components) : this(name)
         {
             foreach (Type t in components)
@@ -61,7 +59,6 @@ namespace UnityEngine
         public Renderer renderer => GetComponent<Renderer>();
         public AudioSource audio => GetComponent<AudioSource>();
         public Animation animation => GetComponent<Animation>();
-        public Camera camera => GetComponent<Camera>();
 
         public Component AddComponent(Type type)
         {

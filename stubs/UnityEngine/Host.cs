@@ -410,8 +410,8 @@ namespace UnityEngine
         // Inside FixedUpdate the time is that of the fixed step.
         public static float time => (float)(inFixed ? fixedNow : now);
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static int frameCount { get; internal set; }
+        public static float fixedDeltaTime { get; internal set; } = 0.02f;
+        internal static int frameCount { get; set; }
 
         internal static void Reset()
         {

@@ -8,21 +8,16 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Infinity = float.PositiveInfinity;
 
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Tan(float f) => (float)Math.Tan(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Acos(float f) => (float)Math.Acos(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Abs(float f) => Math.Abs(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
-        public static int Max(int a, int b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
-        public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -78,27 +73,16 @@ namespace UnityEngine
 
     public struct Ray
     {
-        Vector3 o, d;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
-            o = origin;
-            d = direction.normalized;
+            this.origin = origin;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin
-        {
-            get => o;
-            set => o = value;
-        }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
 
-        public Vector3 direction
-        {
-            get => d;
-            set => d = value.normalized;
-        }
-
-        public override string ToString() => $"Origin: {o}, Dir: {d}";
+        public override string ToString() => $"Origin: {origin}, Dir: {direction}";
     }
 
     public struct Bounds
@@ -110,12 +94,6 @@ namespace UnityEngine
         {
             this.center = center;
             extents = size * 0.5f;
-        }
-
-        public Vector3 size
-        {
-            get => extents * 2f;
-            set => extents = value * 0.5f;
         }
 
         public override string ToString() => $"Center: {center}, Extents: {extents}";
@@ -130,8 +108,6 @@ namespace UnityEngine
         {
             set => rng = new System.Random(value);
         }
-
-        public static float value => (float)rng.NextDouble();
 
         // max exclusive; an empty range gives min.
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

@@ -32,12 +32,6 @@ namespace UnityEngine
             return Host.Clone(original, position, rotation, null);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            Transform t = original is GameObject g ? g.transform : (original as Component)?.transform;
-            return t == null ? Host.Clone(original, Vector3.zero, Quaternion.identity, null) : Host.Clone(original, t.position, t.rotation, null);
-        }
-
         // The object goes at the end of the first frame at least t seconds from now.
         public static void Destroy(Object obj, float t) => Host.QueueDestroy(obj, t);
         public static void Destroy(Object obj) => Host.QueueDestroy(obj, 0);
@@ -52,24 +46,13 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
 
-        public override string name
-        {
-            get => go.name;
-            set => go.name = value;
-        }
-
-        public string tag
-        {
-            get => go.tag;
-            set => go.tag = value;
-        }
+        public override string name => go.name;
 
         public Rigidbody rigidbody => go.rigidbody;
         public Collider collider => go.collider;
         public Renderer renderer => go.renderer;
         public AudioSource audio => go.audio;
         public Animation animation => go.animation;
-        public Camera camera => go.camera;
 
         public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() where T : Component => go.GetComponent<T>();

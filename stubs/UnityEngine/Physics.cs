@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
         static Dictionary<(Collider, Collider), bool> touching = NewPairs();
 
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        internal static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's rendering state: Renderer/MeshRenderer, Material, Texture, MeshFilter, Mesh,
 // CombineInstance, and the GUI pieces (GUIElement, GUIText, GUILayer, GUI, ScaleMode). Nothing is drawn; they
-// hold what the scripts set, and meshes compute what they are asked to (normals, combined meshes).
+// hold what the scripts set, and meshes combine.
 using System;
 using System.Collections.Generic;
 
@@ -76,7 +76,7 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        Vector3[] verts = new Vector3[0], norms = new Vector3[0];
+        Vector3[] verts = new Vector3[0];
         Vector2[] uvs = new Vector2[0], uvs2 = new Vector2[0];
         int[] tris = new int[0];
 
@@ -114,29 +114,20 @@ namespace UnityEngine
 
         public void Clear()
         {
-            verts = norms = new Vector3[0];
+            verts = new Vector3[0];
             uvs = uvs2 = new Vector2[0];
             tris = new int[0];
         }
 
-        // Each vertex gets the normalized sum of the (area-weighted) normals of its triangles.
+        // Normals are only drawn, and nothing is drawn.
         public void RecalculateNormals()
         {
-            norms = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                Vector3 n = Vector3.Cross(verts[tris[i + 1]] - verts[tris[i]], verts[tris[i + 2]] - verts[tris[i]]);
-                for (int k = 0; k < 3; k++)
-                    norms[tris[i + k]] += n;
-            }
-            for (int i = 0; i < norms.Length; i++)
-                norms[i] = norms[i].normalized;
         }
 
         // One mesh of all the parts, each moved by its matrix.
         public void CombineMeshes(CombineInstance[] combine)
         {
-            List<Vector3> v = new List<Vector3>(), n = new List<Vector3>();
+            var v = new List<Vector3>();
             List<Vector2> u = new List<Vector2>(), u2 = new List<Vector2>();
             List<int> t = new List<int>();
             foreach (CombineInstance ci in combine)
@@ -147,13 +138,10 @@ namespace UnityEngine
                     t.Add(i + v.Count);
                 foreach (Vector3 p in m.verts)
                     v.Add(ci.transform.MultiplyPoint3x4(p));
-                foreach (Vector3 d in m.norms)
-                    n.Add(ci.transform.MultiplyVector(d).normalized);
                 u.AddRange(m.uvs.Length == m.verts.Length ? m.uvs : new Vector2[m.verts.Length]);
                 u2.AddRange(m.uvs2.Length == m.verts.Length ? m.uvs2 : new Vector2[m.verts.Length]);
             }
             verts = v.ToArray();
-            norms = n.Count == v.Count ? n.ToArray() : new Vector3[0];
             uvs = u.ToArray();
             uvs2 = u2.ToArray();
             tris = t.ToArray();

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Rigidbody: a body that each physics step moves by its velocity and spins by its
-// angular velocity; forces wait for the next step. Not a physics engine: bodies are not pushed apart.
+// angular velocity; forces wait for the next step. The mass is 1. Not a physics engine: bodies are not pushed apart.
 using System;
 
 namespace UnityEngine
@@ -16,14 +16,7 @@ namespace UnityEngine
     public enum RigidbodyConstraints
     {
         None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
         FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
         FreezeAll = 126
     }
 
@@ -52,7 +45,6 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         // Radians a second about the world axes.
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public RigidbodyConstraints constraints { get; set; }
@@ -64,14 +56,13 @@ namespace UnityEngine
 
         void Add(ref Vector3 a, ref Vector3 d, Vector3 f, ForceMode mode)
         {
-            float m = mode == ForceMode.Force || mode == ForceMode.Impulse ? mass : 1;
             if (mode == ForceMode.Force || mode == ForceMode.Acceleration)
             {
-                a += f / m;
+                a += f;
             }
             else
             {
-                d += f / m;
+                d += f;
             }
         }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public Vector3 localEulerAngles
         {
-            get => lr.eulerAngles;
             set => lr = Quaternion.Euler(value);
         }
 
@@ -32,7 +31,7 @@ namespace UnityEngine
             set => lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
 
-        public Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
+        internal Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 forward => rotation * Vector3.forward;
@@ -47,7 +46,7 @@ namespace UnityEngine
         }
 
 
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 q = lp + lr * Vector3.Scale(ls, p);
             return parentT == null ? q : parentT.TransformPoint(q);
