@@ -450,6 +450,7 @@ public class TouchManager : MonoBehaviour
 		isMoving = false;
 		leftButton = TouchReceiver.ButtonPhase.up;
 		rightButton = TouchReceiver.ButtonPhase.up;
+		endWaypoint (gest);
 	}
 					
 }

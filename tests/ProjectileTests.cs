@@ -141,7 +141,8 @@ public class ProjectileTests : GameTest
         Assert.False(spore);
     }
 
-    // Latched: it rides along and the avatar runs at 0.6 of its speed; two pokes at once don't shake it, four do.
+    // Latched: it rides along and the avatar runs at 0.6 of its speed. Taps 4 units off the avatar poke nothing;
+    // on it, two quick taps don't shake it, a third does.
     void RidesUntilPokedOff(Component c, Func<int> count)
     {
         Assert.Equal(1, count());
@@ -150,13 +151,18 @@ public class ProjectileTests : GameTest
         Run(150);
         Assert.Equal(8 * 0.6f, avatar.rigidbody.velocity.x, 0.2f);
         Assert.True((c.transform.position - avatar.transform.position - offset).magnitude < 0.2f);
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < 3; i++)
         {
-            avatar.DislodgeEnemy();
-            avatar.DislodgeEnemy();
-            Run(2);
-            Assert.Equal(1 - i, count());
+            Tap(Pt(avatar.transform.position + new Vector3(0, 4, 0)));
         }
+        Assert.Equal(1, count());
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal(1, count());
+            Tap(Pt(avatar.transform.position));
+        }
+        Run(1);
+        Assert.Equal(0, count());
     }
 
     [Theory]
