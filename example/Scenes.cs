@@ -21,7 +21,7 @@ public static class Scenes
         Host.RegisterScene("Lobby", Lobby);
         Host.RegisterScene("Tutorial", () => Level("Tutorial", "Level1"));
         Host.RegisterScene("Level1", () => Level("Level1", "Level2"));
-        Host.RegisterScene("Level2", () => Level("Level2", "Lobby"));
+        Host.RegisterScene("Level2", () => Level("Level2", "Level1"));
     }
 
     // The title screen: a click connects; New or Join, then Tutorial, Level 1 or Level 2.
@@ -73,13 +73,15 @@ public static class Scenes
             // The tutorial is for one player: offline, unless the lobby already went online.
             new GameObject("offline").AddComponent<offline>();
         }
-        // One level group locked on all sides: the camera holds still, framing it from (0, 6).
+        // One level group, locked on all sides (the camera holds still, framing it from (0, 6)), in Level2 at the
+        // bottom only: there the camera follows the avatars, backs off to fit both and stops at the ground.
         float depth = 0.5f * Mathf.Max(24f, 48f * Screen.height / Screen.width) / Mathf.Tan(30f * Mathf.Deg2Rad);
         Cam(new Vector3(0f, 6f, -depth)).AddComponent<CameraMotion>();
         GameObject group = Obj("LevelGroup", new Vector3(0f, 6f, 0f), null);
         group.tag = "LevelMarkerGroup";
         levelGroup lg = group.AddComponent<levelGroup>();
-        lg.lockLeft = lg.lockRight = lg.lockTop = lg.lockBottom = true;
+        lg.lockLeft = lg.lockRight = lg.lockTop = name != "Level2";
+        lg.lockBottom = true;
         Obj("Corner", new Vector3(-24f, -6f, 0f), group.transform);
         Obj("Corner", new Vector3(24f, 18f, 0f), group.transform);
 
@@ -131,7 +133,7 @@ public static class Scenes
         Launcher("SporeLauncher", new Vector3(-22f, 16f, 0f), new Vector3(6f, 3f, 0f), spore, true, 6f);
         Enemy("Flitzer", new Vector3(6f, 4.5f, 0f), Color.green, false).AddComponent<Flitzer>();
         Enemy("Gummer", new Vector3(2f, 4.5f, 0f), purple, true);
-        Block("Bouncer", new Vector3(11f, 0.5f, 0f), new Vector3(2f, 1f, 2f), "Static Platform").AddComponent<JumpOnBounce>().bounceSpeed = 20f;
+        Block("Bouncer", new Vector3(11f, 0.5f, 0f), new Vector3(2f, 1f, 2f), "Static Platform").AddComponent<JumpOnBounce>();
         GameObject thrower = Obj("BoulderThrower", new Vector3(-2f, 10f, 0f), null);
         SwitchReceiver boulder = thrower.AddComponent<SwitchReceiver>();
         boulder.boulder = boulder.boulderSwitch = true;
@@ -335,7 +337,7 @@ public static class Scenes
         p.minCollisionSpeed = 0f;
         p.leftFoot = Obj("LeftFoot", new Vector3(-0.3f, -0.5f, 0f), a.transform).transform;
         p.rightFoot = Obj("RightFoot", new Vector3(0.3f, -0.5f, 0f), a.transform).transform;
-        p.footRadius = 0.25f;
+        p.footRadius = 0.15f;
         p.footHeight = 0.5f;
         p.footExtra = 0.3f;
         p.visibleAspect = body.transform;
