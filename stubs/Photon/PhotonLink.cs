@@ -1,6 +1,6 @@
 // Stand-in for the network peer inside Photon Unity Networking: the TCP connection to the Photon server stand-in
 // (stubs/PhotonServer) and the encoding of RPC arguments and stream values.
-// Wire: one JSON object a line each way. Client ops: create/join {room, name, ...}, ev {to, buf, own, d}.
+// Wire: one JSON object a line each way. Client ops: create/join {room, name, ...}, ev {buf, own, d}.
 // Server messages, each with "clock" (ms since the server started): welcome, rooms, joined, failed, enter, leave, ev.
 using System;
 using System.Collections.Concurrent;

@@ -149,8 +149,7 @@ public static class PhotonNetwork
     {
         if (CanEnter("CreateRoom"))
         {
-            Enter(new JsonObject { ["op"] = "create", ["room"] = roomName, ["visible"] = isVisible, ["open"] = isOpen,
-                ["max"] = maxPlayers }, maxPlayers);
+            Enter(new JsonObject { ["op"] = "create", ["room"] = roomName, ["max"] = maxPlayers }, maxPlayers);
         }
     }
 
@@ -262,27 +261,11 @@ public static class PhotonNetwork
         });
     }
 
-    // Ids of the local player's objects: actor * 1000 + n, n from 1 to 999, skipping those in use.
-    static int NextId()
-    {
-        int b = Math.Max(local.ID, 1) * 1000;
-        for (int i = 0; i < 999; i++)
-        {
-            lastId = lastId % 999 + 1;
-            if (Find(b + lastId) == null)
-            {
-                return b + lastId;
-            }
-        }
-        throw new InvalidOperationException("PhotonNetwork: no free view id left");
-    }
+    // Ids of the local player's objects: actor * 1000 + n, n from 1.
+    static int NextId() => Math.Max(local.ID, 1) * 1000 + ++lastId;
 
-    // Scene views in creation order 1..999; beyond that above every actor's range.
-    internal static int NextSceneId()
-    {
-        int n = ++sceneIds;
-        return n < 1000 ? n : 999000 + n;
-    }
+    // Scene views in creation order from 1.
+    internal static int NextSceneId() => ++sceneIds;
 
     internal static void Register(PhotonView v)
     {
@@ -313,13 +296,12 @@ public static class PhotonNetwork
 
     internal static void RPC(PhotonView view, string method, PhotonTargets target, object[] args)
     {
-        bool toMaster = target == PhotonTargets.MasterClient;
-        if (Online && !(toMaster && isMasterClient))
+        if (Online)
         {
             Send(new JsonObject { ["k"] = "rpc", ["v"] = view.viewID.ID, ["m"] = method, ["a"] = PhotonLink.Encode(args) },
                 target, view.ownerActor);
         }
-        if (target == PhotonTargets.All || target == PhotonTargets.AllBuffered || toMaster && isMasterClient)
+        if (target == PhotonTargets.All || target == PhotonTargets.AllBuffered)
         {
             Call(view, method, args);
         }
@@ -327,12 +309,11 @@ public static class PhotonNetwork
 
     static bool Online => !offline && link != null && current != null;
 
-    // Online in a room: to the others (or the master), buffered for later joiners when the target says so.
+    // Online in a room: to the others, buffered for later joiners when the target says so.
     static void Send(JsonObject ev, PhotonTargets target, int owner)
     {
         bool buffered = target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered;
-        link.Send(new JsonObject { ["op"] = "ev", ["to"] = target == PhotonTargets.MasterClient ? "m" : "o",
-            ["buf"] = buffered, ["own"] = owner, ["d"] = ev });
+        link.Send(new JsonObject { ["op"] = "ev", ["buf"] = buffered, ["own"] = owner, ["d"] = ev });
     }
 
     static void Call(PhotonView view, string method, object[] args)

@@ -4,11 +4,8 @@ using System.Collections.Generic;
 
 public class PhotonPlayer
 {
-    public readonly bool isLocal;
-
     public PhotonPlayer(bool isLocal, int actorID, string name)
     {
-        this.isLocal = isLocal;
         ID = actorID;
         this.name = name;
     }

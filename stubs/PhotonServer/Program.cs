@@ -2,11 +2,11 @@
 // buffered events and forwarding, and a clock, on loopback only.
 // Usage: PhotonServer [port]   (default ServerPort of ProjectSettings/PhotonServerSettings.txt; 0: any free port)
 // It prints "PhotonServer listening on 127.0.0.1:<port>" once it accepts connections.
-// Wire: one JSON object a line. Client ops: create {room, visible, open, max, name}, join {room, name},
-// ev {to: "o" others | "m" master, buf, own: the actor whose leaving drops it from the buffer, d: the event}.
+// Wire: one JSON object a line. Client ops: create {room, max, name}, join {room, name},
+// ev {buf, own: the actor whose leaving drops it from the buffer, d: the event}.
 // Server messages, each stamped "clock" (ms since start): welcome, rooms {l: [[name, players, max]]},
 // joined {room, max, actor, master, players: [[actor, name]], created}, failed {op, msg}, enter {id, name},
-// leave {id, master}, ev {from, d}.
+// leave {id, master}, ev {d}.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -31,7 +31,6 @@ static class Program
     sealed class Room
     {
         public string name;
-        public bool visible, open;
         public int max, lastActor;
         public readonly List<Client> players = new List<Client>();
         public readonly List<(int own, JsonObject ev)> buffer = new List<(int, JsonObject)>();
@@ -132,7 +131,6 @@ static class Program
             string refusal = c.room != null ? "already in a room"
                 : op == "create" ? (room != null ? "a room of that name exists" : null)
                 : room == null ? "no such room"
-                : !room.open ? "the room is closed"
                 : room.max > 0 && room.players.Count >= room.max ? "the room is full" : null;
             if (refusal != null)
             {
@@ -143,7 +141,7 @@ static class Program
             {
                 room = rooms[name] = new Room
                 {
-                    name = name, visible = (bool?)m["visible"] ?? true, open = (bool?)m["open"] ?? true, max = (int?)m["max"] ?? 0
+                    name = name, max = (int?)m["max"] ?? 0
                 };
             }
             c.name = (string)m["name"] ?? "";
@@ -165,15 +163,14 @@ static class Program
         }
         else if (op == "ev" && c.room != null)
         {
-            var ev = new JsonObject { ["ev"] = "ev", ["from"] = c.actor, ["d"] = m["d"]?.DeepClone() };
+            var ev = new JsonObject { ["ev"] = "ev", ["d"] = m["d"]?.DeepClone() };
             if ((bool?)m["buf"] == true)
             {
                 c.room.buffer.Add(((int?)m["own"] ?? c.actor, ev));
             }
-            bool toMaster = (string)m["to"] == "m";
             foreach (Client p in c.room.players)
             {
-                if (p != c && (!toMaster || p.actor == c.room.Master))
+                if (p != c)
                 {
                     Send(p, ev);
                 }
@@ -208,8 +205,7 @@ static class Program
 
     static JsonObject RoomList()
     {
-        var list = rooms.Values.Where(r => r.visible && r.open)
-            .Select(r => (JsonNode)new JsonArray(r.name, r.players.Count, r.max)).ToArray();
+        var list = rooms.Values.Select(r => (JsonNode)new JsonArray(r.name, r.players.Count, r.max)).ToArray();
         return new JsonObject { ["ev"] = "rooms", ["l"] = new JsonArray(list) };
     }
 

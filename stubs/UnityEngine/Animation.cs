@@ -149,8 +149,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; } = true;
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
     }
 
     public class AudioClip : Object

@@ -3,11 +3,6 @@ namespace UnityEngine
 {
     public class Collision
     {
-        internal Collision(Collider other)
-        {
-            collider = other;
-        }
-
-        public Collider collider { get; }
+        internal Collision() { }
     }
 }

@@ -34,7 +34,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
 
         public bool activeInHierarchy
         {

@@ -145,12 +145,6 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) => Input.Set(Input.buttons, button, down);
         public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
 
-        public static void SetScreen(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
-
         // ---- engine internals ----
 
         internal static List<GameObject> Objects() => objects;

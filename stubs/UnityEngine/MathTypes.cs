@@ -48,7 +48,6 @@ namespace UnityEngine
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object o) => o is Color c && c == this;
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => FormattableString.Invariant($"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})");
     }
 
     public struct Rect
@@ -68,7 +67,6 @@ namespace UnityEngine
         {
             return p.x >= Math.Min(x, x + width) && p.x < Math.Max(x, x + width) && p.y >= Math.Min(y, y + height) && p.y < Math.Max(y, y + height);
         }
-        public override string ToString() => FormattableString.Invariant($"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})");
     }
 
     public struct Ray
@@ -81,8 +79,6 @@ namespace UnityEngine
 
         public Vector3 origin { get; }
         public Vector3 direction { get; }
-
-        public override string ToString() => $"Origin: {origin}, Dir: {direction}";
     }
 
     public struct Bounds
@@ -95,8 +91,6 @@ namespace UnityEngine
             this.center = center;
             extents = size * 0.5f;
         }
-
-        public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 
     public static class Random

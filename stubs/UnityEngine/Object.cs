@@ -25,7 +25,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
@@ -59,11 +58,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() where T : Component => go.GetComponents<T>();
         public T GetComponentInChildren<T>() where T : Component => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() where T : Component => go.GetComponentsInChildren<T>();
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            go.SendMessage(methodName, value, options);
-        }
 
         // Called on the copy after Instantiate has copied the fields.
         internal virtual void Cloned() { }

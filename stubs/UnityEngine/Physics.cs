@@ -21,11 +21,8 @@ namespace UnityEngine
         internal static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            First(origin, origin, 0, direction, distance, layerMask, out hitInfo);
+            int layerMask = DefaultRaycastLayers) =>
+            First(ray.origin, ray.origin, 0, ray.direction, distance, layerMask, out hitInfo);
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,
             float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
@@ -287,7 +284,7 @@ namespace UnityEngine
                 return;
             }
             string name = (trigger ? "OnTrigger" : "OnCollision") + phase;
-            object arg = trigger ? other : new Collision(other);
+            object arg = trigger ? other : new Collision();
             GameObject go = self.gameObject;
             go.SendMessage(name, arg, SendMessageOptions.DontRequireReceiver);
             Rigidbody rb = self.attachedRigidbody;

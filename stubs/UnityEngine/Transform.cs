@@ -33,8 +33,6 @@ namespace UnityEngine
 
         internal Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Matrix4x4 localToWorldMatrix
         {
