@@ -65,7 +65,7 @@ public static class Scenes
 
     // A level, 48 by 24 units on the z = 0 plane: ground, walls, an altar, the egg, a switch that opens the gate, the
     // level end behind the gate; Level1 and Level2 add a one-way ledge and a slope, Level2 rocks, spores and enemies.
-    static void Level(string name, string next)
+    public static void Level(string name, string next)
     {
         bool more = name != "Tutorial";
         if (!more)

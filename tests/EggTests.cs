@@ -20,6 +20,13 @@ public class EggTests : GameTest
 
     static float Deg(float a) => (a % 360 + 360) % 360;
 
+    // The egg's turn about z in degrees, from where its rotation takes the x axis.
+    float Turn()
+    {
+        Vector3 r = egg.transform.rotation * Vector3.right;
+        return (float)System.Math.Atan2(r.y, r.x) * Mathf.Rad2Deg;
+    }
+
     [Fact]
     public void J11_AvatarPicksUpTheEggAndTossesItWithADragFromItself()
     {
@@ -55,13 +62,13 @@ public class EggTests : GameTest
         Level();
         egg.Throw(Vector3.right, 12, PhotonNetwork.time);
         Run(6);
-        float x = egg.transform.position.x, z = egg.transform.rotation.eulerAngles.z;
+        float x = egg.transform.position.x, z = Turn();
         Run(6);
         // Rolling right turns it clockwise by the distance over the circumference; the roll clip shows the turn.
-        float moved = egg.transform.position.x - x, turned = Deg(z - egg.transform.rotation.eulerAngles.z);
+        float moved = egg.transform.position.x - x, turned = Deg(z - Turn());
         Assert.True(moved > 0.5f);
         Assert.Equal(moved * 360 / Mathf.PI, turned, 1f);
-        Assert.Equal(Deg(-egg.transform.rotation.eulerAngles.z) / 360, egg.rollAnimation["Roll"].normalizedTime, 0.01f);
+        Assert.Equal(Deg(-Turn()) / 360, egg.rollAnimation["Roll"].normalizedTime, 0.01f);
         Assert.Equal(0.5f, egg.transform.position.y, 0.01f);
         float furthest = 0;
         for (int i = 0; i < 150; i++)

@@ -5,18 +5,18 @@ using Xunit;
 // J6–J10: the line renderers' meshes, colliders and caps; line colliders' chains.
 public class LineTests : GameTest
 {
-    // A line renderer woken in the Tutorial level with its mesh and view (the split ones two meshes).
+    // A line renderer built into the Tutorial level with its mesh and view (the split ones two meshes).
     static T Lines<T>() where T : IDrawReceiver
     {
-        Solo("Tutorial");
-        GameObject go = new GameObject("Lines", typeof(MeshFilter), typeof(PhotonView));
-        go.SetActive(false);
-        T t = go.AddComponent<T>();
-        MeshFilter[] two = { new GameObject("A", typeof(MeshFilter)).GetComponent<MeshFilter>(),
-            new GameObject("B", typeof(MeshFilter)).GetComponent<MeshFilter>() };
-        (t as SplitPoolLines)?.meshFilters = two;
-        (t as SplitLineRenderer)?.meshFilters = two;
-        go.SetActive(true);
+        T t = null;
+        Tutorial(() =>
+        {
+            t = new GameObject("Lines", typeof(MeshFilter), typeof(PhotonView)).AddComponent<T>();
+            MeshFilter[] two = { new GameObject("A", typeof(MeshFilter)).GetComponent<MeshFilter>(),
+                new GameObject("B", typeof(MeshFilter)).GetComponent<MeshFilter>() };
+            (t as SplitPoolLines)?.meshFilters = two;
+            (t as SplitLineRenderer)?.meshFilters = two;
+        });
         Run(1);
         return t;
     }
@@ -44,7 +44,7 @@ public class LineTests : GameTest
     static LineCollider[] Colliders(float y, string layer)
     {
         LineCollider[] all = Object.FindObjectsOfType(typeof(LineCollider)).Cast<LineCollider>()
-            .Where(c => Mathf.Abs(c.transform.position.y - y) < 0.01f).ToArray();
+            .Where(c => System.Math.Abs(c.transform.position.y - y) < 0.01f).ToArray();
         Assert.All(all, c => Assert.Equal(LayerMask.NameToLayer(layer), c.gameObject.layer));
         return all;
     }

@@ -114,7 +114,6 @@ public class MiscJobTests : GameTest
     [Fact]
     public void J30_SoundMessagesPlayTheChosenClipWithItsVolumeAndLoop()
     {
-        Random.seed = 7;
         GameObject go = new GameObject("Sound");
         SoundTriggerTest st = go.AddComponent<SoundTriggerTest>();
         AudioSource src = st.source = go.AddComponent<AudioSource>();
@@ -254,7 +253,7 @@ public class MiscJobTests : GameTest
         Line(lines[0], Vector3.zero, new Vector3(2f, 1f, 0f), Color.red);
         Line(lines[1], new Vector3(2f, 1f, 0f), new Vector3(2f, 2f, 0f), Color.blue);
         Line(lines[2], new Vector3(2f, 1f, 0f), new Vector3(2f + Mathf.Sqrt(5f), 1f, 0f), Color.yellow);
-        tt.gameObject.SetActive(false);
+        tt.enabled = false;
 
         GameObject g = Group();
         Run(1);
@@ -265,7 +264,7 @@ public class MiscJobTests : GameTest
         Line(lines[1], new Vector3(-3f, 1f, 0f), new Vector3(6f, 1f, 0f), Color.blue);
         Line(lines[2], new Vector3(-3f, -2f, 0f), new Vector3(-3f, 1f, 0f), Color.blue);
         Line(lines[3], new Vector3(6f, -2f, 0f), new Vector3(6f, 1f, 0f), Color.blue);
-        g.SetActive(false);
+        g.GetComponent<levelGroup>().enabled = false;
 
         Launchers(true);
         lines = Drawn();

@@ -318,12 +318,12 @@ public class NetworkTests : GameTest
         Animation anim = Animated(1f).myAnim;
         Run(1);
         double due = PhotonNetwork.time + 1f;
-        while (!anim.isPlaying && PhotonNetwork.time < due + 0.5)
+        while (anim["Spin"].time == 0 && PhotonNetwork.time < due + 0.5)
         {
             Run(1);
         }
-        Assert.InRange(PhotonNetwork.time, due - 1e-4, due + Dt + 1e-4);
-        Assert.InRange(anim["Spin"].time, 0f, Dt + 1e-4f);
+        // It started (now less its time) on the first frame at or after the due time.
+        Assert.InRange(PhotonNetwork.time - anim["Spin"].time, due - 1e-4, due + Dt + 1e-4);
     }
 
     [Fact]
@@ -343,7 +343,7 @@ public class NetworkTests : GameTest
                         ["m"] = "NetPlay", ["a"] = new JsonObject { ["o"] = new JsonArray(new JsonObject { ["d"] = start }) } };
                     peer.Event(true, rpc);
                 });
-                Assert.True(RunUntil(() => anim.isPlaying));
+                Assert.True(RunUntil(() => anim["Spin"].time > 0));
                 Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
             }
             finally

@@ -49,16 +49,15 @@ public class PlayerTests : GameTest
         Assert.Equal(1f, a.position.y, 2);
         Assert.True(rb.velocity.magnitude < 0.01f);
         // Runs left into the wall and stops with its 0.5 radius against the wall's face.
-        Bounds wall = GameObject.Find("WallLeft").collider.bounds;
         Hold(KeyCode.LeftArrow, 80);
         float x = a.position.x;
         Hold(KeyCode.LeftArrow, 10);
-        Assert.Equal(wall.center.x + wall.extents.x + 0.5f, x, 1);
+        Assert.Equal(-24f + 0.5f, x, 1);  // WallLeft: 1 wide at x = -24.5
         Assert.Equal(x, a.position.x);
         // Under the one-way ledge: jumps up through it and lands on it, feet 0.5 above its top.
-        Bounds ledge = GameObject.Find("Ledge").collider.bounds;
+        Vector3 ledge = GameObject.Find("Ledge").transform.position;  // 0.5 thick
         Host.SetKey(KeyCode.RightArrow, true);
-        for (int i = 0; i < 600 && a.position.x < ledge.center.x - 1.5f; i++)
+        for (int i = 0; i < 600 && a.position.x < ledge.x - 1.5f; i++)
         {
             Run(1);
         }
@@ -68,7 +67,7 @@ public class PlayerTests : GameTest
         Assert.Equal(1f, a.position.y, 2);
         Jump();
         Run(90);
-        Assert.Equal(ledge.center.y + ledge.extents.y + 1f, a.position.y, 1);
+        Assert.Equal(ledge.y + 0.25f + 1f, a.position.y, 1);
         Assert.True(rb.velocity.magnitude < 0.01f);
     }
 
@@ -88,7 +87,7 @@ public class PlayerTests : GameTest
         Assert.False(a.collider.enabled);
         Assert.NotNull(GameObject.Find("DeathBang(Clone)"));
         Run(84);
-        Assert.NotEqual(0f, a.rotation.eulerAngles.z);
+        Assert.True(Vector3.Angle(Vector3.up, a.up) > 1f);
         Assert.True(Vector3.Distance(a.position, spawn.position) > 5f);
         Assert.False(a.collider.enabled);
         Run(10);

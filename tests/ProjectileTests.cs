@@ -53,7 +53,7 @@ public class ProjectileTests : GameTest
         box.size = new Vector3(1, 2, 1);
         box.isTrigger = true;
         Animation walk = g.AddComponent<Animation>();
-        walk.clip = new AnimationClip { length = 1 };
+        walk.clip = Scenes.Anim("Walk", 1);
         walk.Play();
         T e = g.AddComponent<T>();
         e.eggHolder = g.transform;
@@ -191,9 +191,9 @@ public class ProjectileTests : GameTest
         Run(1);
         f.photonView.RPC("RockHit", PhotonTargets.All, PhotonNetwork.time);
         Assert.False(f.collider.enabled);
-        Assert.Equal(8.2f, Mathf.Abs(f.rigidbody.velocity.x));
+        Assert.Equal(8.2f, Math.Abs(f.rigidbody.velocity.x));
         Assert.Equal(450f * Math.Sign(f.rigidbody.velocity.x), f.rigidbody.angularVelocity.z);
-        Assert.False(f.animation.isPlaying);
+        Assert.Equal(0f, f.GetComponent<Animation>()["Walk"].time);  // the walk stopped
         Run(30);
         Assert.Equal(8.2f - 25 * 0.5f, f.rigidbody.velocity.y, 0.01f);
         Run(58);

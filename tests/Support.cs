@@ -35,6 +35,18 @@ public abstract class GameTest
         Run(2);
     }
 
+    // The Tutorial as Solo reaches it, with the test's own objects built into it: their Awake waits for the build,
+    // as a saved scene's does.
+    protected static void Tutorial(Action build)
+    {
+        Host.RegisterScene("Tutorial", () =>
+        {
+            Scenes.Level("Tutorial", "Level1");
+            build();
+        });
+        Solo("Tutorial");
+    }
+
     // Runs frames (the network answers on its own thread) until done or the wall-clock limit.
     protected static bool RunUntil(Func<bool> done, int ms = 10000)
     {

@@ -4,11 +4,10 @@ using Xunit;
 // J12, J13: switches pressed by avatars, and what their receivers do.
 public class SwitchTests : GameTest
 {
-    // A trigger switch where player 1's avatar lands in the Tutorial level (x = -20), woken with its receivers.
+    // A trigger switch where player 1's avatar lands in the Tutorial level (x = -20), for the level's build.
     static Switches Switch(bool onePlayer, bool multipleUse, params IActivateSwitch[] receivers)
     {
         GameObject go = new GameObject("TestSwitch", typeof(PhotonView));
-        go.SetActive(false);
         go.transform.position = new Vector3(-20, 0.5f, 0);
         BoxCollider box = go.AddComponent<BoxCollider>();
         box.size = new Vector3(2, 1, 2);
@@ -18,19 +17,16 @@ public class SwitchTests : GameTest
         s.onePlayer = onePlayer;
         s.multipleUse = multipleUse;
         s.switchReceivers = receivers;
-        go.SetActive(true);
         return s;
     }
 
-    // A block away from the play area that the switch turns on (or off).
+    // A block away from the play area that the switch turns on (or off), for the level's build.
     static TemporaryBlock Block(bool switchTurnsOn)
     {
         GameObject go = new GameObject("Block", typeof(MeshRenderer), typeof(BoxCollider));
-        go.SetActive(false);
         go.transform.position = new Vector3(0, 30, 0);
         TemporaryBlock b = go.AddComponent<TemporaryBlock>();
         b.switchTurnsOn = switchTurnsOn;
-        go.SetActive(true);
         return b;
     }
 
@@ -47,9 +43,14 @@ public class SwitchTests : GameTest
     [InlineData(false, false)]
     public void J12_OnePlayerSwitchPressesUnderAnAvatarAndReleasesUnlessSingleUse(bool multipleUse, bool gem)
     {
-        Solo("Tutorial");
-        TemporaryBlock appears = Block(true), vanishes = Block(false);
-        Switches s = Switch(true, multipleUse, appears, vanishes);
+        TemporaryBlock appears = null, vanishes = null;
+        Switches s = null;
+        Tutorial(() =>
+        {
+            appears = Block(true);
+            vanishes = Block(false);
+            s = Switch(true, multipleUse, appears, vanishes);
+        });
         s.gem = gem;
         Assert.False(Shown(appears));
         Assert.True(Shown(vanishes));
@@ -66,10 +67,10 @@ public class SwitchTests : GameTest
     [Fact]
     public void TwoPlayerSwitchStaysUpUnderOneAvatarAndPressesUnderTwo()
     {
-        Solo("Tutorial");
+        TemporaryBlock block = null;
+        Switches s = null;
+        Tutorial(() => s = Switch(false, true, block = Block(true)));
         PhotonNetwork.Instantiate("Mitsi", new Vector3(-17, 3, 0), Quaternion.identity, 0);
-        TemporaryBlock block = Block(true);
-        Switches s = Switch(false, true, block);
         BoxCollider box = s.GetComponent<BoxCollider>();
         Run(60);  // one avatar on it, the other 3 units away
         Assert.False(Shown(block));
@@ -92,10 +93,10 @@ public class SwitchTests : GameTest
         Assert.Same(ind.onMat, ind.switchRenderer.material);
         Assert.True(ind.switchGlow.enabled);
         Assert.Equal(1, ind.switchAnimation["SwitchPress"].speed);
-        Assert.True(ind.switchAnimation.isPlaying);
         Assert.True(ind.audio.isPlaying);
         Assert.False(Shown(gate.transform));
         Run(30);
+        Assert.Equal(0.25f, ind.switchAnimation["SwitchPress"].time);  // the press played to its end
         Send(s, "deactivate");
         Assert.Same(ind.offMat, ind.switchRenderer.material);
         Assert.False(ind.switchGlow.enabled);
@@ -154,8 +155,8 @@ public class SwitchTests : GameTest
     [InlineData(false)]
     public void MultiSwitchReceiverFiresAfterNAndSingleUseStaysFired(bool singleUse)
     {
-        Solo("Tutorial");
-        TemporaryBlock block = Block(true);
+        TemporaryBlock block = null;
+        Tutorial(() => block = Block(true));
         GameObject go = new GameObject("Multi");
         MultiSwitchReceiver m = go.AddComponent<MultiSwitchReceiver>();
         m.receivers = new IActivateSwitch[] { block };

@@ -115,8 +115,6 @@ namespace UnityEngine
         // The state of the clip added under that name, or null.
         public AnimationState this[string name] => states.Find(s => s.name == name);
 
-        public bool isPlaying => states.Exists(s => s.isPlaying);
-
         // Plays the default clip (from its start, unless it is playing) and stops the others.
         public bool Play()
         {

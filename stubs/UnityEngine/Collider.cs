@@ -22,7 +22,7 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public Bounds bounds => Shape().Bounds();
+        public Bounds bounds => new Bounds(Shape().c);
 
         // Its own rigidbody or its nearest parent's.
         internal Rigidbody attachedRigidbody
@@ -157,20 +157,6 @@ namespace UnityEngine
             float fm, s = Physics.Minimum(u => Dist(p + pq * u), 0, 1, 34, out fm);
             at = p + pq * s;
             return fm;
-        }
-
-        internal Bounds Bounds()
-        {
-            if (box)
-            {
-                Vector3 e = new Vector3(
-                    Math.Abs(x.x) * h.x + Math.Abs(y.x) * h.y + Math.Abs(z.x) * h.z,
-                    Math.Abs(x.y) * h.x + Math.Abs(y.y) * h.y + Math.Abs(z.y) * h.z,
-                    Math.Abs(x.z) * h.x + Math.Abs(y.z) * h.y + Math.Abs(z.z) * h.z);
-                return new Bounds(c, e * 2);
-            }
-            Vector3 rr = new Vector3(r, r, r), lo = Vector3.Min(a, b) - rr, hi = Vector3.Max(a, b) + rr;
-            return new Bounds((lo + hi) * 0.5f, hi - lo);
         }
 
         // Whether two shapes overlap (touching is not overlapping).

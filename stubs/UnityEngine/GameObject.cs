@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> comps = new List<Component>();
         internal bool inScene;
-        internal bool isActive = true;
         public int layer;
         public string tag = "Untagged";
 
@@ -35,29 +34,12 @@ namespace UnityEngine
 
         public Transform transform => (Transform)comps[0];
 
-        public bool activeInHierarchy
-        {
-            get
-            {
-                if (destroyed) return false;
-                for (Transform t = transform; t != null; t = t.parentT)
-                    if (!t.go.isActive) return false;
-                return true;
-            }
-        }
-
-        public void SetActive(bool value)
-        {
-            if (value == isActive) return;
-            isActive = value;
-            if (value) Host.Activated(this);
-        }
+        public bool activeInHierarchy => !destroyed;
 
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public Collider collider => GetComponent<Collider>();
         public Renderer renderer => GetComponent<Renderer>();
         public AudioSource audio => GetComponent<AudioSource>();
-        public Animation animation => GetComponent<Animation>();
 
         public Component AddComponent(Type type)
         {
@@ -97,11 +79,11 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // Searches this object, then its active descendants depth first.
+        // Searches this object, then its descendants depth first.
         public T[] GetComponentsInChildren<T>() where T : Component
         {
             List<T> found = new List<T>();
-            Collect(found, true);
+            Collect(found);
             return found.ToArray();
         }
 
@@ -111,13 +93,12 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        void Collect<T>(List<T> found, bool root)
+        void Collect<T>(List<T> found)
         {
-            if (!root && !isActive) return;
             foreach (Component c in comps)
                 if (c is T t) found.Add(t);
             foreach (Transform child in transform.kids)
-                child.go.Collect(found, false);
+                child.go.Collect(found);
         }
 
         // Calls the method on every script here that has it (any visibility, no or one parameter).

@@ -164,13 +164,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Activated(GameObject g)
-        {
-            if (!g.inScene || !g.activeInHierarchy) return;
-            foreach (MonoBehaviour mb in g.GetComponentsInChildren<MonoBehaviour>())
-                if (!mb.awoken) Wake(mb);
-        }
-
         static void Wake(MonoBehaviour mb)
         {
             if (building > 0)
@@ -324,14 +317,15 @@ namespace UnityEngine
             {
                 foreach ((Component _, Component c) in made)
                     if (c is MonoBehaviour mb) scripts.Add(mb);
-                Activated(root);
+                foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>())
+                    if (!mb.awoken) Wake(mb);
             }
             return (Object)map.GetValueOrDefault(original, root);
         }
 
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map, List<(Component, Component)> made)
         {
-            GameObject g = new GameObject(src.objName, true) { isActive = src.isActive, layer = src.layer, tag = src.tag };
+            GameObject g = new GameObject(src.objName, true) { layer = src.layer, tag = src.tag };
             map[src] = g;
             foreach (Component c in src.comps)
             {

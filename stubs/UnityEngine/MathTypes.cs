@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float Acos(float f) => (float)Math.Acos(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Abs(float f) => Math.Abs(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
@@ -84,24 +83,16 @@ namespace UnityEngine
     public struct Bounds
     {
         public Vector3 center;
-        public Vector3 extents;
 
-        public Bounds(Vector3 center, Vector3 size)
+        public Bounds(Vector3 center)
         {
             this.center = center;
-            extents = size * 0.5f;
         }
     }
 
     public static class Random
     {
         static System.Random rng = new System.Random();
-
-        // Setting the seed restarts the sequence.
-        public static int seed
-        {
-            set => rng = new System.Random(value);
-        }
 
         // max exclusive; an empty range gives min.
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

@@ -51,7 +51,6 @@ namespace UnityEngine
         public Collider collider => go.collider;
         public Renderer renderer => go.renderer;
         public AudioSource audio => go.audio;
-        public Animation animation => go.animation;
 
         public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() where T : Component => go.GetComponent<T>();

@@ -65,33 +65,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
         }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                // Rows of the rotation matrix R = Ry * Rx * Rz.
-                float r12 = 2 * (y * z - w * x), sx = Mathf.Clamp(-r12, -1, 1);
-                float ex = (float)Math.Asin(sx), ey, ez;
-                if (Math.Abs(sx) < 0.99999f)
-                {
-                    ey = (float)Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y));
-                    ez = (float)Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z));
-                }
-                else
-                {
-                    ey = (float)Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z));
-                    ez = 0;
-                }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-            }
-        }
-
-        static float Wrap(float a)
-        {
-            a %= 360f;
-            return a < 0 ? a + 360f : a;
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(

@@ -80,7 +80,6 @@ namespace UnityEngine
                 position = p;
                 rotation = r;
                 ls = new Vector3(Div(s.x, ps.x), Div(s.y, ps.y), Div(s.z, ps.z));
-                if (go.activeInHierarchy) Host.Activated(go);
             }
         }
 
