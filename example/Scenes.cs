@@ -32,7 +32,7 @@ public static class Scenes
         AudioSource click = go.AddComponent<AudioSource>();
         SimpleLobby lobby = go.AddComponent<SimpleLobby>();
         lobby.maxPlayers = players;
-        lobby.menuClick = click.clip = Clip("MenuClick", 0.2f);
+        click.clip = Clip("MenuClick", 0.2f);
         lobby.plane = Shape("Splash", new Vector3(0f, 0f, 1f), Color.gray, null);
         lobby.fade = Shape("Fade", new Vector3(0f, 0f, -9f), new Color(0f, 0f, 0f, 0f), null);
         lobby.particles = new GameObject("Particles").AddComponent<ParticleSystem>();
@@ -41,8 +41,6 @@ public static class Scenes
         lobby.tutorial = Button("TutorialButton", -4f, -2f);
         lobby.lvl1 = Button("Level1Button", 0f, -2f);
         lobby.lvl2 = Button("Level2Button", 4f, -2f);
-        lobby.splashScreen = Tex("splashScreen");
-        lobby.splashScreenWithJoin = Tex("splashScreenWithJoin");
         lobby.primeSplash = Tex("primeSplash");
         lobby.joinAvailable = Tex("joinAvailable");
         lobby.lvl1Green = Tex("lvl1Green");
@@ -51,8 +49,6 @@ public static class Scenes
         lobby.lvl2Blue = Tex("lvl2Blue");
         lobby.tutGreen = Tex("tutGreen");
         lobby.tutBlue = Tex("tutBlue");
-        lobby.message = Text("Message", "Dark Clutches");
-        lobby.messageShadow = Text("MessageShadow", "Dark Clutches");
     }
 
     static GameObject Button(string name, float x, float y)
@@ -141,7 +137,6 @@ public static class Scenes
         boulder.powerHandle = Obj("PowerHandle", new Vector3(3f, 15.5f, 0f), thrower.transform).transform;
         Switch("BoulderSwitch", new Vector3(-4f, 0.5f, 0f), boulder).GetComponent<Switches>().multipleUse = true;
         GameObject pings = new GameObject("PingHandler");
-        pings.AddComponent<PhotonView>();
         pings.AddComponent<PingHandler>().pingEffect = ping;
     }
 
@@ -303,10 +298,7 @@ public static class Scenes
         GameObject a = new GameObject(name);
         a.AddComponent<PhotonView>();
         Body(a);
-        CapsuleCollider c = a.AddComponent<CapsuleCollider>();
-        c.radius = 0.5f;
-        c.height = 2f;
-        c.isTrigger = true;
+        a.AddComponent<CapsuleCollider>().isTrigger = true;
         GameObject body = Shape(name + "Body", Vector3.zero, color, null);
         body.transform.parent = a.transform;
         // On the root: NetPhysics unparents the visible part of a remote copy before PlatformPhysics looks for it.
@@ -325,14 +317,12 @@ public static class Scenes
         p.maxGroundAngle = 50f;
         p.raiseGrav = 25f;
         p.fallGrav = 40f;
-        p.slowfallGrav = 10f;
         p.initialJumpSpeed = 14f;
         p.doublejumpSpeed = 10f;
         p.topPole = Obj("TopPole", new Vector3(0f, 0.4f, 0f), a.transform).transform;
         p.bottomPole = Obj("BottomPole", new Vector3(0f, -0.4f, 0f), a.transform).transform;
         p.poleRadius = 0.5f;
         p.poleOffset = 0.1f;
-        p.minCollisionSpeed = 0f;
         p.leftFoot = Obj("LeftFoot", new Vector3(-0.3f, -0.5f, 0f), a.transform).transform;
         p.rightFoot = Obj("RightFoot", new Vector3(0.3f, -0.5f, 0f), a.transform).transform;
         p.footRadius = 0.25f;
@@ -415,12 +405,5 @@ public static class Scenes
         c.name = name;
         c.length = length;
         return c;
-    }
-
-    static GUIText Text(string name, string text)
-    {
-        GUIText t = new GameObject(name).AddComponent<GUIText>();
-        t.text = text;
-        return t;
     }
 }
