@@ -26,8 +26,9 @@ public class LoseTimer : MonoBehaviour {
 			if (restTime <= 0)
 			{
 				timer.text = string.Empty;
-				go = false;
+				startTime = 0;
 			}
+			
 			else
 				timer.text = restTimeInt.ToString();
 		}
