@@ -358,7 +358,7 @@ public static class Scenes
     }
 
     // A visible object: a renderer with a plain material of that colour, on that layer.
-    static GameObject Shape(string name, Vector3 position, Color color, string layer)
+    public static GameObject Shape(string name, Vector3 position, Color color, string layer)
     {
         GameObject go = Obj(name, position, null);
         go.AddComponent<MeshFilter>();

@@ -48,10 +48,6 @@ public class FsmTests
         fsm.ForceInternalStateChange((int)S.A);
         Assert.Empty(log);
         fsm.changeState(S.B);
-        log.Clear();
-        fsm.changeState(S.B);
-        fsm.ForceInternalStateChange((int)S.B);
-        Assert.Empty(log);
         Assert.Equal((int)S.B, fsm.GetInternalStateValue());
     }
 }

@@ -35,20 +35,13 @@ public class LobbyTests : GameTest
     public void J1_NoServerFallsBackOfflineCreatesRoomAndLoadsLevelAfterFade()
     {
         PhotonNetwork.portOverride = FreePort();
-        try
-        {
-            ToMenu();
-            Click("NewGame");
-            Assert.True(GameObject.Find("Level1Button").renderer.enabled);
-            Click("Level1Button");
-            Assert.Matches(new Regex("^Level1DarkClutchesmyRoom[0-9]+$"), PhotonNetwork.room.name);
-            Assert.Equal("Lobby", Application.loadedLevelName);
-            Assert.True(RunUntil(() => Application.loadedLevelName == "Level1", 20000));
-        }
-        finally
-        {
-            PhotonNetwork.portOverride = 0;
-        }
+        ToMenu();
+        Click("NewGame");
+        Assert.True(GameObject.Find("Level1Button").renderer.enabled);
+        Click("Level1Button");
+        Assert.Matches(new Regex("^Level1DarkClutchesmyRoom[0-9]+$"), PhotonNetwork.room.name);
+        Assert.Equal("Lobby", Application.loadedLevelName);
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Level1", 20000));
     }
 
     // A level clicked before New or Join does nothing; offline there is no room to join.
@@ -56,22 +49,15 @@ public class LobbyTests : GameTest
     public void LevelNeedsNewOrJoinAndJoinNeedsAnOpenRoom()
     {
         PhotonNetwork.portOverride = FreePort();
-        try
-        {
-            ToMenu();
-            Assert.False(GameObject.Find("Level1Button").renderer.enabled);
-            Click("Level1Button");
-            Assert.Null(PhotonNetwork.room);
-            Click("JoinGame");
-            Assert.True(GameObject.Find("Level1Button").renderer.enabled);
-            Click("Level1Button");
-            Run(120);
-            Assert.Null(PhotonNetwork.room);
-            Assert.Equal("Lobby", Application.loadedLevelName);
-        }
-        finally
-        {
-            PhotonNetwork.portOverride = 0;
-        }
+        ToMenu();
+        Assert.False(GameObject.Find("Level1Button").renderer.enabled);
+        Click("Level1Button");
+        Assert.Null(PhotonNetwork.room);
+        Click("JoinGame");
+        Assert.True(GameObject.Find("Level1Button").renderer.enabled);
+        Click("Level1Button");
+        Run(120);
+        Assert.Null(PhotonNetwork.room);
+        Assert.Equal("Lobby", Application.loadedLevelName);
     }
 }

@@ -9,11 +9,11 @@ public class MiscJobTests : GameTest
     // Pixels a world unit at depth 10 for the default camera (fov 60, 768 high).
     static readonly float PxPerUnit = 384f / (10f * Mathf.Tan(30f * Mathf.Deg2Rad));
 
+    // The host's placeholder shape, under parent.
     static GameObject Shape(string name, Vector3 position, Transform parent)
     {
-        GameObject go = Scenes.Obj(name, position, parent);
-        go.AddComponent<MeshFilter>();
-        go.AddComponent<MeshRenderer>();
+        GameObject go = Scenes.Shape(name, position, Color.white, null);
+        go.transform.parent = parent;
         return go;
     }
 

@@ -183,7 +183,7 @@ public class NetworkTests : GameTest
         // An event to the room's other players, as PhotonNetwork sends one: d {k, ts, ...}.
         public void Event(bool buffered, JsonObject d)
         {
-            Send(new JsonObject { ["op"] = "ev", ["to"] = "o", ["buf"] = buffered, ["own"] = 0, ["d"] = d });
+            Send(new JsonObject { ["op"] = "ev", ["buf"] = buffered, ["own"] = 0, ["d"] = d });
         }
 
         public void Dispose()
@@ -252,50 +252,43 @@ public class NetworkTests : GameTest
         using (Proc server = Server(out int port))
         using (Peer peer = new Peer(port))
         {
-            try
+            JoinPeersRoom(peer, port, t => { });
+            double sent = PhotonNetwork.time - 0.45;  // predicted in steps of maxDT 0.1, then the rest
+            var values = new JsonArray(V(new Vector3(1f, 2f, 0f)), V(new Vector3(4f, 0f, 0f)), new JsonObject { ["d"] = sent });
+            var view = new JsonObject { ["v"] = rb.GetComponent<PhotonView>().viewID.ID, ["a"] = new JsonObject { ["o"] = values } };
+            peer.Event(false, new JsonObject { ["k"] = "ser", ["l"] = new JsonArray(view) });
+            Assert.True(RunUntil(() => rb.position.y == 2f));
+            double late = PhotonNetwork.time - sent;
+            Assert.InRange(rb.position.x, 1f + 4f * 0.45f, 1f + 4f * (float)late);  // pos + vel · (now − sent)
+            Near(new Vector3(4f, 0f, 0f), rb.velocity);
+            Vector3 from = visible.position;
+            Run(1);
+            Near(Vector3.Lerp(from, rb.position, Dt * 7.8f), visible.position);
+            Assert.True(visible.position.x < 0.2f * rb.position.x);
+            Host.SetKey(KeyCode.RightArrow, true);  // not the owner: keys do nothing
+            Host.SetKey(KeyCode.UpArrow, true);
+            Run(3);
+            Near(new Vector3(4f, 0f, 0f), rb.velocity);
+            Host.SetKey(KeyCode.RightArrow, false);
+            Host.SetKey(KeyCode.UpArrow, false);
+            // The owner's side: a copy this client instantiates streams its body to the peer.
+            Host.Prefab("Spirit", () => { NetworkedObject o = Spirit(out Transform v); v.parent = o.transform; return o.gameObject; });
+            Rigidbody mine = PhotonNetwork.Instantiate("Spirit", new Vector3(5f, 1f, 0f), Quaternion.identity, 0).rigidbody;
+            mine.velocity = new Vector3(0f, -2f, 0f);
+            double t0 = PhotonNetwork.time;
+            Run(10);
+            JsonObject d;
+            do
             {
-                JoinPeersRoom(peer, port, t => { });
-                double sent = PhotonNetwork.time - 0.45;  // predicted in steps of maxDT 0.1, then the rest
-                var values = new JsonArray(V(new Vector3(1f, 2f, 0f)), V(new Vector3(4f, 0f, 0f)), new JsonObject { ["d"] = sent });
-                var view = new JsonObject { ["v"] = rb.GetComponent<PhotonView>().viewID.ID, ["a"] = new JsonObject { ["o"] = values } };
-                peer.Event(false, new JsonObject { ["k"] = "ser", ["ts"] = sent, ["l"] = new JsonArray(view) });
-                Assert.True(RunUntil(() => rb.position.y == 2f));
-                double late = PhotonNetwork.time - sent;
-                Assert.InRange(rb.position.x, 1f + 4f * 0.45f, 1f + 4f * (float)late);  // pos + vel · (now − sent)
-                Near(new Vector3(4f, 0f, 0f), rb.velocity);
-                Vector3 from = visible.position;
-                Run(1);
-                Near(Vector3.Lerp(from, rb.position, Dt * 7.8f), visible.position);
-                Assert.True(visible.position.x < 0.2f * rb.position.x);
-                Host.SetKey(KeyCode.RightArrow, true);  // not the owner: keys do nothing
-                Host.SetKey(KeyCode.UpArrow, true);
-                Run(3);
-                Near(new Vector3(4f, 0f, 0f), rb.velocity);
-                Host.SetKey(KeyCode.RightArrow, false);
-                Host.SetKey(KeyCode.UpArrow, false);
-                // The owner's side: a copy this client instantiates streams its body to the peer.
-                Host.Prefab("Spirit", () => { NetworkedObject o = Spirit(out Transform v); v.parent = o.transform; return o.gameObject; });
-                Rigidbody mine = PhotonNetwork.Instantiate("Spirit", new Vector3(5f, 1f, 0f), Quaternion.identity, 0).rigidbody;
-                mine.velocity = new Vector3(0f, -2f, 0f);
-                double t0 = PhotonNetwork.time;
-                Run(10);
-                JsonObject d;
-                do
-                {
-                    d = peer.Expect("ev")["d"].AsObject();
-                }
-                while ((string)d["k"] != "ser");
-                Assert.Equal(mine.GetComponent<PhotonView>().viewID.ID, (int)d["l"][0]["v"]);
-                JsonArray got = d["l"][0]["a"]["o"].AsArray();
-                Assert.Equal(5f, (float)got[0]["v"][0]);
-                Assert.InRange((float)got[0]["v"][1], 1f - 2f * 10 * Dt, 1f);
-                Assert.Equal(-2f, (float)got[1]["v"][1]);
-                Assert.InRange((double)got[2]["d"], t0, PhotonNetwork.time);
+                d = peer.Expect("ev")["d"].AsObject();
             }
-            finally
-            {
-                PhotonNetwork.portOverride = 0;
-            }
+            while ((string)d["k"] != "ser");
+            Assert.Equal(mine.GetComponent<PhotonView>().viewID.ID, (int)d["l"][0]["v"]);
+            JsonArray got = d["l"][0]["a"]["o"].AsArray();
+            Assert.Equal(5f, (float)got[0]["v"][0]);
+            Assert.InRange((float)got[0]["v"][1], 1f - 2f * 10 * Dt, 1f);
+            Assert.Equal(-2f, (float)got[1]["v"][1]);
+            Assert.InRange((double)got[2]["d"], t0, PhotonNetwork.time);
         }
     }
 
@@ -333,23 +326,16 @@ public class NetworkTests : GameTest
         using (Proc server = Server(out int port))
         using (Peer peer = new Peer(port))
         {
-            try
+            double start = 0;
+            JoinPeersRoom(peer, port, now =>
             {
-                double start = 0;
-                JoinPeersRoom(peer, port, now =>
-                {
-                    start = now - 2;  // the first client started it 2 s ago: its buffered NetPlay
-                    var rpc = new JsonObject { ["k"] = "rpc", ["ts"] = start, ["v"] = anim.GetComponent<PhotonView>().viewID.ID,
-                        ["m"] = "NetPlay", ["a"] = new JsonObject { ["o"] = new JsonArray(new JsonObject { ["d"] = start }) } };
-                    peer.Event(true, rpc);
-                });
-                Assert.True(RunUntil(() => anim["Spin"].time > 0));
-                Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
-            }
-            finally
-            {
-                PhotonNetwork.portOverride = 0;
-            }
+                start = now - 2;  // the first client started it 2 s ago: its buffered NetPlay
+                var rpc = new JsonObject { ["k"] = "rpc", ["v"] = anim.GetComponent<PhotonView>().viewID.ID,
+                    ["m"] = "NetPlay", ["a"] = new JsonObject { ["o"] = new JsonArray(new JsonObject { ["d"] = start }) } };
+                peer.Event(true, rpc);
+            });
+            Assert.True(RunUntil(() => anim["Spin"].time > 0));
+            Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
         }
     }
 }

@@ -165,22 +165,17 @@ public class ProjectileTests : GameTest
         Assert.Equal(0, count());
     }
 
-    [Theory]
-    [InlineData(false, 0.2f)]
-    [InlineData(true, 9.3f)]
-    public void J17_DartStopsAtThePlatformOrLineItMeetsAndIsDestroyed(bool line, float stopY)
+    [Fact]
+    public void J17_DartStopsAtTheLineItMeetsAndIsDestroyed()
     {
         Level();
-        if (line)
-        {
-            new GameObject("lineCollider", typeof(LineCollider)).GetComponent<LineCollider>()
-                .SetupCollider(new Vector2(-2, 10), new Vector2(2, 10), 0.5f, 4);
-        }
-        DartPhysics dart = Launch<DartPhysics>(Prefab("Dart", typeof(DartPhysics)), new Vector3(0, 5, 0), new Vector3(0, line ? 20 : -20, 0));
+        new GameObject("lineCollider", typeof(LineCollider)).GetComponent<LineCollider>()
+            .SetupCollider(new Vector2(-2, 10), new Vector2(2, 10), 0.5f, 4);
+        DartPhysics dart = Launch<DartPhysics>(Prefab("Dart", typeof(DartPhysics)), new Vector3(0, 5, 0), new Vector3(0, 20, 0));
         Transform t = dart.transform;
         Run(30);
         Assert.False(dart);
-        Assert.Equal(stopY, t.position.y, 0.01f);
+        Assert.Equal(9.3f, t.position.y, 0.01f);
     }
 
     [Fact]

@@ -15,6 +15,7 @@ public abstract class GameTest
     protected GameTest()
     {
         Host.Reset();
+        PhotonNetwork.portOverride = 0;
         Scenes.Register();
     }
 

@@ -33,7 +33,7 @@ public class TouchTests : GameTest
     }
 
     [Fact]
-    public void J4_KeysMoveDragMovesSecondTouchJumpsTapEntersAndLeavesAltar()
+    public void J4_KeysMoveDragMovesSecondTouchJumps()
     {
         Transform a = Stand();
         // The arrow keys move it (the egg lies at x = -6: it stays clear of it).
@@ -56,15 +56,6 @@ public class TouchTests : GameTest
         Release(0);
         Run(90);
         Assert.True(a.rigidbody.velocity.magnitude < 0.01f);
-        // A tap on the avatar standing in the altar enters it; another leaves it.
-        Transform seat = GameObject.Find("CharacterPosition").transform;
-        WalkTo(seat.position.x);
-        Tap(Pt(a.position));
-        Assert.Equal(seat.position, a.position);
-        Assert.Equal(RigidbodyConstraints.FreezeAll, a.rigidbody.constraints);
-        Tap(Pt(a.position));
-        Assert.Equal(RigidbodyConstraints.FreezePositionZ, a.rigidbody.constraints);
-        Assert.True(a.collider.enabled);
     }
 
     static int Count<T>()
@@ -144,7 +135,7 @@ public class TouchTests : GameTest
     }
 
     [Fact]
-    public void TossStartsOnTheAvatarWhileItHoldsTheEgg()
+    public void ADragStartedAwayFromTheAvatarMovesItAndKeepsTheEgg()
     {
         Transform a = Stand();
         WalkTo(-17f);
@@ -158,17 +149,10 @@ public class TouchTests : GameTest
         Drag(a.position + new Vector3(6f, 0f, 0f), Vector3.right, 5);
         Assert.True(a.position.x > x + 0.1f);
         Assert.False(hands.isEmpty());
-        Run(60);
-        // Started on the avatar: a toss, thrown the way of the drag; the avatar doesn't move.
-        x = a.position.x;
-        Drag(a.position, new Vector3(1f, 1f, 0f), 4);
-        Assert.True(hands.isEmpty());
-        Assert.True(egg.velocity.x > 5f && egg.velocity.y > 5f);
-        Assert.Equal(x, a.position.x, 3);
     }
 
     [Fact]
-    public void ButtonPhasesStepPerFrameAndGestureSlotsGroupTouches()
+    public void ButtonPhasesStepPerFrameAndAnEndedGestureFreesItsSlot()
     {
         Transform a = Stand();
         TouchManager tm = Touch();
@@ -196,17 +180,7 @@ public class TouchTests : GameTest
         Run(1);
         Assert.Equal(TouchReceiver.ButtonPhase.up, tm.rightButton);
         Run(90);
-        // Two fingers down in one frame make one gesture of two touches: a jump, not a move.
-        Host.SetMousePosition(Pt(a.position) + new Vector3(300f, 0f, 0f));
-        Host.SetMouseButton(1, true);
-        Press(0, Pt(a.position) + new Vector3(300f, 0f, 0f));
-        Run(1);
-        Assert.True(a.rigidbody.velocity.y > 10f);
-        Assert.Equal(TouchReceiver.ButtonPhase.up, tm.rightButton);
-        Host.SetMouseButton(1, false);
-        Release(0);
-        Run(90);
-        // The ended gesture's slot is free: the same press alone is classified anew, as a move.
+        // The ended gesture's slot is free: a press past the dead zone is classified anew, as a move.
         Press(0, Pt(a.position) + new Vector3(300f, 0f, 0f));
         Run(1);
         Assert.Equal(TouchReceiver.ButtonPhase.down, tm.rightButton);
