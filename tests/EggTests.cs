@@ -95,7 +95,8 @@ public class EggTests : GameTest
         Assert.False(hands.isEmpty());
     }
 
-    // An enemy takes a free egg it touches, and steals the egg from an avatar holding it.
+    // An enemy takes a free egg it touches, and steals the egg from an avatar holding it; a throw arriving after the
+    // steal leaves it there.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -112,6 +113,11 @@ public class EggTests : GameTest
         Run(10);
         Assert.False(enemy.CanGrab());
         Assert.True(hands.isEmpty());
+        if (held)
+        {
+            hands.photonView.RPC("ThrowEgg", PhotonTargets.All, Vector3.up, 20f, PhotonNetwork.time);
+            Run(1);
+        }
         Near(enemy.transform.position, egg.transform.position, 0.01f);
         Near(Vector3.zero, egg.rigidbody.velocity, 0.01f);  // held: no fall
     }

@@ -30,14 +30,13 @@ public class LineTests : GameTest
         }
     }
 
-    // Another player's stroke as its lockSegment RPCs arrive (player < 0: the commander's).
+    // Another player's stroke as its lockSegment RPCs arrive.
     static void Remote(IDrawReceiver l, float y, int n, int player)
     {
         for (int i = 0; i < n; i++)
         {
             Vector3 a = new Vector3(-20 + 2 * i, y, 0), b = a + new Vector3(2, 0, 0);
-            l.photonView.RPC("lockSegment", PhotonTargets.All, player < 0 ? new object[] { a, b, 2f, i == 0, 0.0 }
-                : new object[] { a, b, 2f, i == 0, player, 0.0 });
+            l.photonView.RPC("lockSegment", PhotonTargets.All, a, b, 2f, i == 0, player, 0.0);
         }
     }
 
@@ -106,34 +105,25 @@ public class LineTests : GameTest
         Assert.Single(Colliders(14, "Line Collider"));
     }
 
+    // Player 3 joins two bare peers' room online; in Level1 it has no avatar, so its drag draws the commander's line
+    // (the altar's stays empty): 30 units cut to 26.
     [Fact]
     public void J9_CommanderLinesOnlyPlayer3Draws()
     {
-        CommanderLineRenderer l = Lines<CommanderLineRenderer>();
-        // Offline the local player is 1: a drag in the altar draws the altar's line, not the commander's.
-        Transform avatar = Avatar();
-        Run(60);
-        Host.SetKey(KeyCode.RightArrow, true);
-        for (int i = 0; i < 120 && avatar.position.x < -12.3f; i++)
+        using (NetworkTests.Proc server = NetworkTests.Server(out int port))
+        using (NetworkTests.Peer one = new NetworkTests.Peer(port), two = new NetworkTests.Peer(port))
         {
-            Run(1);
+            NetworkTests.JoinPeersRoom(port, t => { }, one, two);
+            Assert.Equal(3, PhotonNetwork.player.ID);
+            Host.LoadLevel("Level1");
+            Run(2);
+            Drag(new Vector3(-20, 14, 0), new Vector3(2, 0, 0), 15);
+            MeshFilter f = Find<MeshFilter>("CommanderLine");
+            Assert.Equal(13, Segments(f));
+            Near(new Vector3(-16, 14.5f, 0), f.mesh.vertices[0]);
+            Assert.Equal(13, Colliders(14, "Line Collider").Length);
+            Assert.Empty(Find<MeshFilter>("Player1Line").mesh.vertices);
         }
-        Host.SetKey(KeyCode.RightArrow, false);
-        Run(30);
-        Drag(avatar.position, Vector3.zero, 8);
-        Run(1);
-        Assert.True(Find<AltarTexture>("Altar").playerInside);
-        Drag(new Vector3(-8, 8, 0), new Vector3(1, 0, 0), 8);
-        Run(1);
-        Assert.NotEqual(0, Segments(Find<MeshFilter>("Player1Line")));
-        MeshFilter f = l.GetComponent<MeshFilter>();
-        Assert.Empty(f.mesh.vertices);
-        // Player 3's line as its RPCs reach here (player 3 needs a room of three online): 30 units cut to 26.
-        Remote(l, 14, 15, -1);
-        Run(1);
-        Assert.Equal(13, Segments(f));
-        Near(new Vector3(-16, 14.5f, 0), f.mesh.vertices[0]);
-        Assert.Equal(13, Colliders(14, "Line Collider").Length);
     }
 
     [Fact]

@@ -16,7 +16,7 @@ using Xunit;
 public class NetworkTests : GameTest
 {
     // A program of the test output folder (PhotonServer.dll, example.dll) with its output collected.
-    sealed class Proc : IDisposable
+    internal sealed class Proc : IDisposable
     {
         readonly Process p;
         readonly List<string> lines = new List<string>();
@@ -93,7 +93,7 @@ public class NetworkTests : GameTest
         }
     }
 
-    static Proc Server(out int port)
+    internal static Proc Server(out int port)
     {
         var server = new Proc("PhotonServer.dll", "0");
         var w = Stopwatch.StartNew();
@@ -148,7 +148,7 @@ public class NetworkTests : GameTest
     }
 
     // A client of the server stand-in written here: it speaks the wire of stubs/Photon/PhotonLink.cs.
-    sealed class Peer : IDisposable
+    internal sealed class Peer : IDisposable
     {
         readonly TcpClient tcp = new TcpClient();
         readonly StreamReader reader;
@@ -180,7 +180,7 @@ public class NetworkTests : GameTest
             }
         }
 
-        // An event to the room's other players, as PhotonNetwork sends one: d {k, ts, ...}.
+        // An event to the room's other players, as PhotonNetwork sends one: d {k, ...}.
         public void Event(bool buffered, JsonObject d)
         {
             Send(new JsonObject { ["op"] = "ev", ["buf"] = buffered, ["own"] = 0, ["d"] = d });
@@ -192,18 +192,25 @@ public class NetworkTests : GameTest
         }
     }
 
-    // The peer creates a room and so is its master (actor 1); before this client joins it as actor 2, `early` runs.
-    static void JoinPeersRoom(Peer peer, int port, Action<double> early)
+    // The first peer creates a room and so is its master (actor 1), the others join it; before this client joins it
+    // as the last actor, `early` runs.
+    internal static void JoinPeersRoom(int port, Action<double> early, params Peer[] peers)
     {
-        peer.Send(new JsonObject { ["op"] = "create", ["room"] = "R", ["max"] = 2, ["name"] = "peer" });
-        early((double)peer.Expect("joined")["clock"] / 1000.0);
+        peers[0].Send(new JsonObject { ["op"] = "create", ["room"] = "R", ["max"] = peers.Length + 1, ["name"] = "peer" });
+        double clock = (double)peers[0].Expect("joined")["clock"] / 1000.0;
+        foreach (Peer p in peers.Skip(1))
+        {
+            p.Send(new JsonObject { ["op"] = "join", ["room"] = "R", ["name"] = "peer" });
+            p.Expect("joined");
+        }
+        early(clock);
         PhotonNetwork.portOverride = port;
         PhotonNetwork.ConnectUsingSettings("1.0");
         Assert.True(RunUntil(() => PhotonNetwork.GetRoomList().Length == 1));
         PhotonNetwork.JoinRoom(PhotonNetwork.GetRoomList()[0]);
         Assert.True(RunUntil(() => PhotonNetwork.room != null));
         Assert.False(PhotonNetwork.isMasterClient);
-        peer.Expect("enter");
+        peers[peers.Length - 1].Expect("enter");
     }
 
     static JsonObject V(Vector3 v)
@@ -252,7 +259,7 @@ public class NetworkTests : GameTest
         using (Proc server = Server(out int port))
         using (Peer peer = new Peer(port))
         {
-            JoinPeersRoom(peer, port, t => { });
+            JoinPeersRoom(port, t => { }, peer);
             double sent = PhotonNetwork.time - 0.45;  // predicted in steps of maxDT 0.1, then the rest
             var values = new JsonArray(V(new Vector3(1f, 2f, 0f)), V(new Vector3(4f, 0f, 0f)), new JsonObject { ["d"] = sent });
             var view = new JsonObject { ["v"] = rb.GetComponent<PhotonView>().viewID.ID, ["a"] = new JsonObject { ["o"] = values } };
@@ -327,13 +334,13 @@ public class NetworkTests : GameTest
         using (Peer peer = new Peer(port))
         {
             double start = 0;
-            JoinPeersRoom(peer, port, now =>
+            JoinPeersRoom(port, now =>
             {
                 start = now - 2;  // the first client started it 2 s ago: its buffered NetPlay
                 var rpc = new JsonObject { ["k"] = "rpc", ["v"] = anim.GetComponent<PhotonView>().viewID.ID,
                     ["m"] = "NetPlay", ["a"] = new JsonObject { ["o"] = new JsonArray(new JsonObject { ["d"] = start }) } };
                 peer.Event(true, rpc);
-            });
+            }, peer);
             Assert.True(RunUntil(() => anim["Spin"].time > 0));
             Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
         }

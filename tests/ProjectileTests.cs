@@ -201,6 +201,8 @@ public class ProjectileTests : GameTest
     public void J18_GummerLatchesSlowsTheAvatarAndIsPokedOff()
     {
         Level();
+        avatar.photonView.RPC("AddGummers", PhotonTargets.All, avatar.photonView.viewID.ID);  // a view with no gummer
+        Assert.Equal(0, avatar.numGummers);
         BasicEnemySticky g = Enemy<BasicEnemySticky>(-19.5f);
         Run(2);
         RidesUntilPokedOff(g, () => avatar.numGummers);
