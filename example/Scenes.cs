@@ -32,7 +32,7 @@ public static class Scenes
         AudioSource click = go.AddComponent<AudioSource>();
         SimpleLobby lobby = go.AddComponent<SimpleLobby>();
         lobby.maxPlayers = players;
-        lobby.menuClick = click.clip = Clip("MenuClick", 0.2f);
+        click.clip = Clip("MenuClick", 0.2f);
         lobby.plane = Shape("Splash", new Vector3(0f, 0f, 1f), Color.gray, null);
         lobby.fade = Shape("Fade", new Vector3(0f, 0f, -9f), new Color(0f, 0f, 0f, 0f), null);
         lobby.particles = new GameObject("Particles").AddComponent<ParticleSystem>();
@@ -41,8 +41,6 @@ public static class Scenes
         lobby.tutorial = Button("TutorialButton", -4f, -2f);
         lobby.lvl1 = Button("Level1Button", 0f, -2f);
         lobby.lvl2 = Button("Level2Button", 4f, -2f);
-        lobby.splashScreen = Tex("splashScreen");
-        lobby.splashScreenWithJoin = Tex("splashScreenWithJoin");
         lobby.primeSplash = Tex("primeSplash");
         lobby.joinAvailable = Tex("joinAvailable");
         lobby.lvl1Green = Tex("lvl1Green");
@@ -51,8 +49,6 @@ public static class Scenes
         lobby.lvl2Blue = Tex("lvl2Blue");
         lobby.tutGreen = Tex("tutGreen");
         lobby.tutBlue = Tex("tutBlue");
-        lobby.message = Text("Message", "Dark Clutches");
-        lobby.messageShadow = Text("MessageShadow", "Dark Clutches");
     }
 
     static GameObject Button(string name, float x, float y)
@@ -65,7 +61,7 @@ public static class Scenes
 
     // A level, 48 by 24 units on the z = 0 plane: ground, walls, an altar, the egg, a switch that opens the gate, the
     // level end behind the gate; Level1 and Level2 add a one-way ledge and a slope, Level2 rocks, spores and enemies.
-    static void Level(string name, string next)
+    public static void Level(string name, string next)
     {
         bool more = name != "Tutorial";
         if (!more)
@@ -143,7 +139,6 @@ public static class Scenes
         boulder.powerHandle = Obj("PowerHandle", new Vector3(3f, 15.5f, 0f), thrower.transform).transform;
         Switch("BoulderSwitch", new Vector3(-4f, 0.5f, 0f), boulder).GetComponent<Switches>().multipleUse = true;
         GameObject pings = new GameObject("PingHandler");
-        pings.AddComponent<PhotonView>();
         pings.AddComponent<PingHandler>().pingEffect = ping;
     }
 
@@ -305,10 +300,7 @@ public static class Scenes
         GameObject a = new GameObject(name);
         a.AddComponent<PhotonView>();
         Body(a);
-        CapsuleCollider c = a.AddComponent<CapsuleCollider>();
-        c.radius = 0.5f;
-        c.height = 2f;
-        c.isTrigger = true;
+        a.AddComponent<CapsuleCollider>().isTrigger = true;
         GameObject body = Shape(name + "Body", Vector3.zero, color, null);
         body.transform.parent = a.transform;
         // On the root: NetPhysics unparents the visible part of a remote copy before PlatformPhysics looks for it.
@@ -327,14 +319,12 @@ public static class Scenes
         p.maxGroundAngle = 50f;
         p.raiseGrav = 25f;
         p.fallGrav = 40f;
-        p.slowfallGrav = 10f;
         p.initialJumpSpeed = 14f;
         p.doublejumpSpeed = 10f;
         p.topPole = Obj("TopPole", new Vector3(0f, 0.4f, 0f), a.transform).transform;
         p.bottomPole = Obj("BottomPole", new Vector3(0f, -0.4f, 0f), a.transform).transform;
         p.poleRadius = 0.5f;
         p.poleOffset = 0.1f;
-        p.minCollisionSpeed = 0f;
         p.leftFoot = Obj("LeftFoot", new Vector3(-0.3f, -0.5f, 0f), a.transform).transform;
         p.rightFoot = Obj("RightFoot", new Vector3(0.3f, -0.5f, 0f), a.transform).transform;
         p.footRadius = 0.15f;
@@ -370,7 +360,7 @@ public static class Scenes
     }
 
     // A visible object: a renderer with a plain material of that colour, on that layer.
-    static GameObject Shape(string name, Vector3 position, Color color, string layer)
+    public static GameObject Shape(string name, Vector3 position, Color color, string layer)
     {
         GameObject go = Obj(name, position, null);
         go.AddComponent<MeshFilter>();
@@ -417,12 +407,5 @@ public static class Scenes
         c.name = name;
         c.length = length;
         return c;
-    }
-
-    static GUIText Text(string name, string text)
-    {
-        GUIText t = new GameObject(name).AddComponent<GUIText>();
-        t.text = text;
-        return t;
     }
 }

@@ -16,7 +16,7 @@ using Xunit;
 public class NetworkTests : GameTest
 {
     // A program of the test output folder (PhotonServer.dll, example.dll) with its output collected.
-    sealed class Proc : IDisposable
+    internal sealed class Proc : IDisposable
     {
         readonly Process p;
         readonly List<string> lines = new List<string>();
@@ -93,7 +93,7 @@ public class NetworkTests : GameTest
         }
     }
 
-    static Proc Server(out int port)
+    internal static Proc Server(out int port)
     {
         var server = new Proc("PhotonServer.dll", "0");
         var w = Stopwatch.StartNew();
@@ -148,7 +148,7 @@ public class NetworkTests : GameTest
     }
 
     // A client of the server stand-in written here: it speaks the wire of stubs/Photon/PhotonLink.cs.
-    sealed class Peer : IDisposable
+    internal sealed class Peer : IDisposable
     {
         readonly TcpClient tcp = new TcpClient();
         readonly StreamReader reader;
@@ -180,10 +180,10 @@ public class NetworkTests : GameTest
             }
         }
 
-        // An event to the room's other players, as PhotonNetwork sends one: d {k, ts, ...}.
+        // An event to the room's other players, as PhotonNetwork sends one: d {k, ...}.
         public void Event(bool buffered, JsonObject d)
         {
-            Send(new JsonObject { ["op"] = "ev", ["to"] = "o", ["buf"] = buffered, ["own"] = 0, ["d"] = d });
+            Send(new JsonObject { ["op"] = "ev", ["buf"] = buffered, ["own"] = 0, ["d"] = d });
         }
 
         public void Dispose()
@@ -192,18 +192,25 @@ public class NetworkTests : GameTest
         }
     }
 
-    // The peer creates a room and so is its master (actor 1); before this client joins it as actor 2, `early` runs.
-    static void JoinPeersRoom(Peer peer, int port, Action<double> early)
+    // The first peer creates a room and so is its master (actor 1), the others join it; before this client joins it
+    // as the last actor, `early` runs.
+    internal static void JoinPeersRoom(int port, Action<double> early, params Peer[] peers)
     {
-        peer.Send(new JsonObject { ["op"] = "create", ["room"] = "R", ["max"] = 2, ["name"] = "peer" });
-        early((double)peer.Expect("joined")["clock"] / 1000.0);
+        peers[0].Send(new JsonObject { ["op"] = "create", ["room"] = "R", ["max"] = peers.Length + 1, ["name"] = "peer" });
+        double clock = (double)peers[0].Expect("joined")["clock"] / 1000.0;
+        foreach (Peer p in peers.Skip(1))
+        {
+            p.Send(new JsonObject { ["op"] = "join", ["room"] = "R", ["name"] = "peer" });
+            p.Expect("joined");
+        }
+        early(clock);
         PhotonNetwork.portOverride = port;
         PhotonNetwork.ConnectUsingSettings("1.0");
         Assert.True(RunUntil(() => PhotonNetwork.GetRoomList().Length == 1));
         PhotonNetwork.JoinRoom(PhotonNetwork.GetRoomList()[0]);
         Assert.True(RunUntil(() => PhotonNetwork.room != null));
         Assert.False(PhotonNetwork.isMasterClient);
-        peer.Expect("enter");
+        peers[peers.Length - 1].Expect("enter");
     }
 
     static JsonObject V(Vector3 v)
@@ -252,50 +259,43 @@ public class NetworkTests : GameTest
         using (Proc server = Server(out int port))
         using (Peer peer = new Peer(port))
         {
-            try
+            JoinPeersRoom(port, t => { }, peer);
+            double sent = PhotonNetwork.time - 0.45;  // predicted in steps of maxDT 0.1, then the rest
+            var values = new JsonArray(V(new Vector3(1f, 2f, 0f)), V(new Vector3(4f, 0f, 0f)), new JsonObject { ["d"] = sent });
+            var view = new JsonObject { ["v"] = rb.GetComponent<PhotonView>().viewID.ID, ["a"] = new JsonObject { ["o"] = values } };
+            peer.Event(false, new JsonObject { ["k"] = "ser", ["l"] = new JsonArray(view) });
+            Assert.True(RunUntil(() => rb.position.y == 2f));
+            double late = PhotonNetwork.time - sent;
+            Assert.InRange(rb.position.x, 1f + 4f * 0.45f, 1f + 4f * (float)late);  // pos + vel · (now − sent)
+            Near(new Vector3(4f, 0f, 0f), rb.velocity);
+            Vector3 from = visible.position;
+            Run(1);
+            Near(Vector3.Lerp(from, rb.position, Dt * 7.8f), visible.position);
+            Assert.True(visible.position.x < 0.2f * rb.position.x);
+            Host.SetKey(KeyCode.RightArrow, true);  // not the owner: keys do nothing
+            Host.SetKey(KeyCode.UpArrow, true);
+            Run(3);
+            Near(new Vector3(4f, 0f, 0f), rb.velocity);
+            Host.SetKey(KeyCode.RightArrow, false);
+            Host.SetKey(KeyCode.UpArrow, false);
+            // The owner's side: a copy this client instantiates streams its body to the peer.
+            Host.Prefab("Spirit", () => { NetworkedObject o = Spirit(out Transform v); v.parent = o.transform; return o.gameObject; });
+            Rigidbody mine = PhotonNetwork.Instantiate("Spirit", new Vector3(5f, 1f, 0f), Quaternion.identity, 0).rigidbody;
+            mine.velocity = new Vector3(0f, -2f, 0f);
+            double t0 = PhotonNetwork.time;
+            Run(10);
+            JsonObject d;
+            do
             {
-                JoinPeersRoom(peer, port, t => { });
-                double sent = PhotonNetwork.time - 0.45;  // predicted in steps of maxDT 0.1, then the rest
-                var values = new JsonArray(V(new Vector3(1f, 2f, 0f)), V(new Vector3(4f, 0f, 0f)), new JsonObject { ["d"] = sent });
-                var view = new JsonObject { ["v"] = rb.GetComponent<PhotonView>().viewID.ID, ["a"] = new JsonObject { ["o"] = values } };
-                peer.Event(false, new JsonObject { ["k"] = "ser", ["ts"] = sent, ["l"] = new JsonArray(view) });
-                Assert.True(RunUntil(() => rb.position.y == 2f));
-                double late = PhotonNetwork.time - sent;
-                Assert.InRange(rb.position.x, 1f + 4f * 0.45f, 1f + 4f * (float)late);  // pos + vel · (now − sent)
-                Near(new Vector3(4f, 0f, 0f), rb.velocity);
-                Vector3 from = visible.position;
-                Run(1);
-                Near(Vector3.Lerp(from, rb.position, Dt * 7.8f), visible.position);
-                Assert.True(visible.position.x < 0.2f * rb.position.x);
-                Host.SetKey(KeyCode.RightArrow, true);  // not the owner: keys do nothing
-                Host.SetKey(KeyCode.UpArrow, true);
-                Run(3);
-                Near(new Vector3(4f, 0f, 0f), rb.velocity);
-                Host.SetKey(KeyCode.RightArrow, false);
-                Host.SetKey(KeyCode.UpArrow, false);
-                // The owner's side: a copy this client instantiates streams its body to the peer.
-                Host.Prefab("Spirit", () => { NetworkedObject o = Spirit(out Transform v); v.parent = o.transform; return o.gameObject; });
-                Rigidbody mine = PhotonNetwork.Instantiate("Spirit", new Vector3(5f, 1f, 0f), Quaternion.identity, 0).rigidbody;
-                mine.velocity = new Vector3(0f, -2f, 0f);
-                double t0 = PhotonNetwork.time;
-                Run(10);
-                JsonObject d;
-                do
-                {
-                    d = peer.Expect("ev")["d"].AsObject();
-                }
-                while ((string)d["k"] != "ser");
-                Assert.Equal(mine.GetComponent<PhotonView>().viewID.ID, (int)d["l"][0]["v"]);
-                JsonArray got = d["l"][0]["a"]["o"].AsArray();
-                Assert.Equal(5f, (float)got[0]["v"][0]);
-                Assert.InRange((float)got[0]["v"][1], 1f - 2f * 10 * Dt, 1f);
-                Assert.Equal(-2f, (float)got[1]["v"][1]);
-                Assert.InRange((double)got[2]["d"], t0, PhotonNetwork.time);
+                d = peer.Expect("ev")["d"].AsObject();
             }
-            finally
-            {
-                PhotonNetwork.portOverride = 0;
-            }
+            while ((string)d["k"] != "ser");
+            Assert.Equal(mine.GetComponent<PhotonView>().viewID.ID, (int)d["l"][0]["v"]);
+            JsonArray got = d["l"][0]["a"]["o"].AsArray();
+            Assert.Equal(5f, (float)got[0]["v"][0]);
+            Assert.InRange((float)got[0]["v"][1], 1f - 2f * 10 * Dt, 1f);
+            Assert.Equal(-2f, (float)got[1]["v"][1]);
+            Assert.InRange((double)got[2]["d"], t0, PhotonNetwork.time);
         }
     }
 
@@ -318,12 +318,12 @@ public class NetworkTests : GameTest
         Animation anim = Animated(1f).myAnim;
         Run(1);
         double due = PhotonNetwork.time + 1f;
-        while (!anim.isPlaying && PhotonNetwork.time < due + 0.5)
+        while (anim["Spin"].time == 0 && PhotonNetwork.time < due + 0.5)
         {
             Run(1);
         }
-        Assert.InRange(PhotonNetwork.time, due - 1e-4, due + Dt + 1e-4);
-        Assert.InRange(anim["Spin"].time, 0f, Dt + 1e-4f);
+        // It started (now less its time) on the first frame at or after the due time.
+        Assert.InRange(PhotonNetwork.time - anim["Spin"].time, due - 1e-4, due + Dt + 1e-4);
     }
 
     [Fact]
@@ -333,23 +333,16 @@ public class NetworkTests : GameTest
         using (Proc server = Server(out int port))
         using (Peer peer = new Peer(port))
         {
-            try
+            double start = 0;
+            JoinPeersRoom(port, now =>
             {
-                double start = 0;
-                JoinPeersRoom(peer, port, now =>
-                {
-                    start = now - 2;  // the first client started it 2 s ago: its buffered NetPlay
-                    var rpc = new JsonObject { ["k"] = "rpc", ["ts"] = start, ["v"] = anim.GetComponent<PhotonView>().viewID.ID,
-                        ["m"] = "NetPlay", ["a"] = new JsonObject { ["o"] = new JsonArray(new JsonObject { ["d"] = start }) } };
-                    peer.Event(true, rpc);
-                });
-                Assert.True(RunUntil(() => anim.isPlaying));
-                Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
-            }
-            finally
-            {
-                PhotonNetwork.portOverride = 0;
-            }
+                start = now - 2;  // the first client started it 2 s ago: its buffered NetPlay
+                var rpc = new JsonObject { ["k"] = "rpc", ["v"] = anim.GetComponent<PhotonView>().viewID.ID,
+                    ["m"] = "NetPlay", ["a"] = new JsonObject { ["o"] = new JsonArray(new JsonObject { ["d"] = start }) } };
+                peer.Event(true, rpc);
+            }, peer);
+            Assert.True(RunUntil(() => anim["Spin"].time > 0));
+            Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
         }
     }
 }

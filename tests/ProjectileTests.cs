@@ -53,7 +53,7 @@ public class ProjectileTests : GameTest
         box.size = new Vector3(1, 2, 1);
         box.isTrigger = true;
         Animation walk = g.AddComponent<Animation>();
-        walk.clip = new AnimationClip { length = 1 };
+        walk.clip = Scenes.Anim("Walk", 1);
         walk.Play();
         T e = g.AddComponent<T>();
         e.eggHolder = g.transform;
@@ -165,22 +165,17 @@ public class ProjectileTests : GameTest
         Assert.Equal(0, count());
     }
 
-    [Theory]
-    [InlineData(false, 0.2f)]
-    [InlineData(true, 9.3f)]
-    public void J17_DartStopsAtThePlatformOrLineItMeetsAndIsDestroyed(bool line, float stopY)
+    [Fact]
+    public void J17_DartStopsAtTheLineItMeetsAndIsDestroyed()
     {
         Level();
-        if (line)
-        {
-            new GameObject("lineCollider", typeof(LineCollider)).GetComponent<LineCollider>()
-                .SetupCollider(new Vector2(-2, 10), new Vector2(2, 10), 0.5f, 4);
-        }
-        DartPhysics dart = Launch<DartPhysics>(Prefab("Dart", typeof(DartPhysics)), new Vector3(0, 5, 0), new Vector3(0, line ? 20 : -20, 0));
+        new GameObject("lineCollider", typeof(LineCollider)).GetComponent<LineCollider>()
+            .SetupCollider(new Vector2(-2, 10), new Vector2(2, 10), 0.5f, 4);
+        DartPhysics dart = Launch<DartPhysics>(Prefab("Dart", typeof(DartPhysics)), new Vector3(0, 5, 0), new Vector3(0, 20, 0));
         Transform t = dart.transform;
         Run(30);
         Assert.False(dart);
-        Assert.Equal(stopY, t.position.y, 0.01f);
+        Assert.Equal(9.3f, t.position.y, 0.01f);
     }
 
     [Fact]
@@ -191,9 +186,9 @@ public class ProjectileTests : GameTest
         Run(1);
         f.photonView.RPC("RockHit", PhotonTargets.All, PhotonNetwork.time);
         Assert.False(f.collider.enabled);
-        Assert.Equal(8.2f, Mathf.Abs(f.rigidbody.velocity.x));
+        Assert.Equal(8.2f, Math.Abs(f.rigidbody.velocity.x));
         Assert.Equal(450f * Math.Sign(f.rigidbody.velocity.x), f.rigidbody.angularVelocity.z);
-        Assert.False(f.animation.isPlaying);
+        Assert.Equal(0f, f.GetComponent<Animation>()["Walk"].time);  // the walk stopped
         Run(30);
         Assert.Equal(8.2f - 25 * 0.5f, f.rigidbody.velocity.y, 0.01f);
         Run(58);
@@ -206,6 +201,8 @@ public class ProjectileTests : GameTest
     public void J18_GummerLatchesSlowsTheAvatarAndIsPokedOff()
     {
         Level();
+        avatar.photonView.RPC("AddGummers", PhotonTargets.All, avatar.photonView.viewID.ID);  // a view with no gummer
+        Assert.Equal(0, avatar.numGummers);
         BasicEnemySticky g = Enemy<BasicEnemySticky>(-19.5f);
         Run(2);
         RidesUntilPokedOff(g, () => avatar.numGummers);

@@ -15,6 +15,7 @@ public abstract class GameTest
     protected GameTest()
     {
         Host.Reset();
+        PhotonNetwork.portOverride = 0;
         Scenes.Register();
     }
 
@@ -33,6 +34,18 @@ public abstract class GameTest
         PhotonNetwork.CreateRoom(level + "myRoom1", true, true, 2);
         Host.LoadLevel(level);
         Run(2);
+    }
+
+    // The Tutorial as Solo reaches it, with the test's own objects built into it: their Awake waits for the build,
+    // as a saved scene's does.
+    protected static void Tutorial(Action build)
+    {
+        Host.RegisterScene("Tutorial", () =>
+        {
+            Scenes.Level("Tutorial", "Level1");
+            build();
+        });
+        Solo("Tutorial");
     }
 
     // Runs frames (the network answers on its own thread) until done or the wall-clock limit.

@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float Acos(float f) => (float)Math.Acos(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Abs(float f) => Math.Abs(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
@@ -48,7 +47,6 @@ namespace UnityEngine
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object o) => o is Color c && c == this;
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => FormattableString.Invariant($"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})");
     }
 
     public struct Rect
@@ -68,7 +66,6 @@ namespace UnityEngine
         {
             return p.x >= Math.Min(x, x + width) && p.x < Math.Max(x, x + width) && p.y >= Math.Min(y, y + height) && p.y < Math.Max(y, y + height);
         }
-        public override string ToString() => FormattableString.Invariant($"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})");
     }
 
     public struct Ray
@@ -81,33 +78,21 @@ namespace UnityEngine
 
         public Vector3 origin { get; }
         public Vector3 direction { get; }
-
-        public override string ToString() => $"Origin: {origin}, Dir: {direction}";
     }
 
     public struct Bounds
     {
         public Vector3 center;
-        public Vector3 extents;
 
-        public Bounds(Vector3 center, Vector3 size)
+        public Bounds(Vector3 center)
         {
             this.center = center;
-            extents = size * 0.5f;
         }
-
-        public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 
     public static class Random
     {
         static System.Random rng = new System.Random();
-
-        // Setting the seed restarts the sequence.
-        public static int seed
-        {
-            set => rng = new System.Random(value);
-        }
 
         // max exclusive; an empty range gives min.
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

@@ -25,7 +25,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
@@ -52,18 +51,12 @@ namespace UnityEngine
         public Collider collider => go.collider;
         public Renderer renderer => go.renderer;
         public AudioSource audio => go.audio;
-        public Animation animation => go.animation;
 
         public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() where T : Component => go.GetComponent<T>();
         public T[] GetComponents<T>() where T : Component => go.GetComponents<T>();
         public T GetComponentInChildren<T>() where T : Component => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() where T : Component => go.GetComponentsInChildren<T>();
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            go.SendMessage(methodName, value, options);
-        }
 
         // Called on the copy after Instantiate has copied the fields.
         internal virtual void Cloned() { }
