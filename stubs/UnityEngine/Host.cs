@@ -42,8 +42,6 @@ namespace UnityEngine
             prefabDepth = building = 0;
             Time.Reset();
             Input.Reset();
-            Screen.width = 1024;
-            Screen.height = 768;
             isEditor = false;
             DebugLines.Clear();
             Application.loadedLevelName = "";

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Input, KeyCode, TouchPhase and Screen: the state the host sets through Host.SetKey,
-// SetMouseButton, SetMousePosition and SetScreen; Down/Up edges last one frame. No touch screen: touchCount is 0.
+// SetMouseButton and SetMousePosition; Down/Up edges last one frame. No touch screen: touchCount is 0. The screen is
+// 1024 by 768.
 using System;
 using System.Collections.Generic;
 
@@ -75,7 +76,7 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; internal set; } = 1024;
-        public static int height { get; internal set; } = 768;
+        public static int width => 1024;
+        public static int height => 768;
     }
 }
