@@ -184,9 +184,8 @@ public static class Scenes
         SphereCollider c = r.AddComponent<SphereCollider>();
         c.radius = radius;
         c.isTrigger = true;
-        RockPhysics rp = r.AddComponent<RockPhysics>();
-        rp.radius = radius;
-        rp.hitsEnemies = boulder;
+        r.AddComponent<RockPhysics>().hitsEnemies = boulder;
+        r.GetComponent<DartPhysics>().radius = radius;
         return r;
     }
 

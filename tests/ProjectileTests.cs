@@ -30,7 +30,7 @@ public class ProjectileTests : GameTest
             c.isTrigger = true;
             Component s = g.AddComponent(script);
             (s as StickySporePhysics)?.radius = 0.5f;
-            (s as DartPhysics)?.radius = 0.2f;
+            g.GetComponent<DartPhysics>()?.radius = s is RockPhysics ? 0.5f : 0.2f;  // a rock's sweep is its dart's
             return g;
         });
     }
