@@ -209,7 +209,7 @@ public static class PhotonNetwork
         foreach (Object o in Object.FindObjectsOfType(typeof(UnityEngine.MonoBehaviour)))
         {
             GameObject go = ((Component)o).gameObject;
-            if (go.activeInHierarchy && seen.Add(go))
+            if (seen.Add(go))
             {
                 go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
             }
@@ -399,7 +399,7 @@ public static class PhotonNetwork
             var list = new JsonArray();
             foreach (PhotonView v in views.Values.ToList())
             {
-                if (v && v.isMine && v.gameObject.activeInHierarchy)
+                if (v && v.isMine)
                 {
                     var values = new List<object>();
                     Serialize(v, new PhotonStream(true, values));

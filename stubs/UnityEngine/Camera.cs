@@ -14,7 +14,7 @@ namespace UnityEngine
             get
             {
                 foreach (GameObject g in Host.Objects())
-                    if (g.tag == "MainCamera" && !g.destroyed && g.activeInHierarchy && g.GetComponent<Camera>() is Camera c && c.enabled)
+                    if (g.tag == "MainCamera" && !g.destroyed && g.GetComponent<Camera>() is Camera c && c.enabled)
                         return c;
                 return null;
             }

@@ -7,18 +7,12 @@ namespace UnityEngine
 {
     public abstract class Collider : Component
     {
-        bool on = true;
-
         public Collider()
         {
             Physics.colliders.Add(this);
         }
 
-        public bool enabled
-        {
-            get => on;
-            set => on = value;
-        }
+        public bool enabled { get; set; } = true;
 
         public bool isTrigger { get; set; }
 
@@ -48,7 +42,7 @@ namespace UnityEngine
                 ref hitInfo) > 0;
         }
 
-        internal bool Live => this && on && gameObject.inScene && gameObject.activeInHierarchy;
+        internal bool Live => this && enabled && gameObject.inScene;
 
         internal abstract Shape Shape();
 

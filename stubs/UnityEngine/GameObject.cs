@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's GameObject: a named, tagged, layered holder of components (its Transform first),
-// active or not, in the scene or a prefab; finds objects, adds components (with [RequireComponent]) and sends messages.
+// in the scene or a prefab; finds objects, adds components (with [RequireComponent]) and sends messages.
 using System;
 using System.Collections.Generic;
 
@@ -33,8 +33,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)comps[0];
-
-        public bool activeInHierarchy => !destroyed;
 
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public Collider collider => GetComponent<Collider>();
@@ -104,7 +102,7 @@ namespace UnityEngine
         // Calls the method on every script here that has it (any visibility, no or one parameter).
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
-            if (!inScene || destroyed || !activeInHierarchy) return;
+            if (!inScene) return;
             bool received = false;
             foreach (Component c in comps.ToArray())
                 if (c is MonoBehaviour mb && !mb.destroyed)
@@ -114,11 +112,11 @@ namespace UnityEngine
         }
 
         // The first active scene object of that name.
-        public static GameObject Find(string name) => Host.Objects().Find(g => g.name == name && g.activeInHierarchy);
+        public static GameObject Find(string name) => Host.Objects().Find(g => g.name == name && !g.destroyed);
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
-            return Host.Objects().FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray();
+            return Host.Objects().FindAll(g => g.tag == tag && !g.destroyed).ToArray();
         }
     }
 }

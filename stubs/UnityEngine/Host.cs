@@ -95,7 +95,7 @@ namespace UnityEngine
             MonoBehaviour[] waiting = deferred.ToArray();
             deferred.Clear();
             foreach (MonoBehaviour mb in waiting)
-                if (!mb.destroyed && mb.go.inScene && mb.go.activeInHierarchy) Wake(mb);
+                if (!mb.destroyed && mb.go.inScene) Wake(mb);
         }
 
         public static void Frame(float dt)
@@ -158,7 +158,7 @@ namespace UnityEngine
             if (c is MonoBehaviour mb && c.go.inScene)
             {
                 scripts.Add(mb);
-                if (c.go.activeInHierarchy) Wake(mb);
+                Wake(mb);
             }
         }
 
@@ -173,19 +173,19 @@ namespace UnityEngine
             }
         }
 
-        static bool Live(MonoBehaviour mb) => mb.awoken && !mb.destroyed && mb.go.inScene && mb.go.activeInHierarchy;
+        static bool Live(MonoBehaviour mb) => mb.awoken && !mb.destroyed && mb.go.inScene;
 
         // One message to every live, enabled script in creation order; Start first for those not started.
         static void Phase(string message)
         {
             foreach (MonoBehaviour mb in scripts.ToArray())
             {
-                if (!Live(mb) || !mb.isEnabled) continue;
+                if (!Live(mb) || !mb.enabled) continue;
                 if (!mb.started)
                 {
                     mb.started = true;
                     Call(mb, "Start", null, false);
-                    if (!Live(mb) || !mb.isEnabled) continue;
+                    if (!Live(mb) || !mb.enabled) continue;
                 }
                 if (message != null) Call(mb, message, null, false);
             }
@@ -228,7 +228,7 @@ namespace UnityEngine
             List<Object> found = new List<Object>();
             foreach (GameObject g in objects)
             {
-                if (g.destroyed || !g.activeInHierarchy) continue;
+                if (g.destroyed) continue;
                 if (type.IsInstanceOfType(g)) found.Add(g);
                 foreach (Component c in g.comps)
                     if (type.IsInstanceOfType(c)) found.Add(c);
@@ -396,7 +396,7 @@ namespace UnityEngine
         // Inside FixedUpdate the time is that of the fixed step.
         public static float time => (float)(inFixed ? fixedNow : now);
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; internal set; } = 0.02f;
+        public static float fixedDeltaTime => 0.02f;
         internal static int frameCount { get; set; }
 
         internal static void Reset()
@@ -404,7 +404,6 @@ namespace UnityEngine
             now = fixedNow = 0;
             inFixed = false;
             deltaTime = 0;
-            fixedDeltaTime = 0.02f;
             frameCount = 0;
         }
     }

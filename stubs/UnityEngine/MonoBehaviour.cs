@@ -87,7 +87,7 @@ namespace UnityEngine
             foreach (Coroutine c in running.ToArray())
             {
                 if (c.done) continue;
-                if (!c.owner || !c.owner.gameObject.activeInHierarchy)
+                if (!c.owner)
                     c.done = true;
                 else if (c.steppedFrame != Time.frameCount && Time.now >= c.wakeAt)
                     c.Step();

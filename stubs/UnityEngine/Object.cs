@@ -64,13 +64,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool isEnabled = true;
-
-        public bool enabled
-        {
-            get => isEnabled;
-            set => isEnabled = value;
-        }
+        public bool enabled { get; set; } = true;
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
         static Dictionary<(Collider, Collider), bool> touching = NewPairs();
 
-        internal static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        internal static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers) =>
@@ -230,7 +230,7 @@ namespace UnityEngine
             bodies.RemoveAll(rb => !rb);
             foreach (Rigidbody rb in bodies.ToArray())
             {
-                if (rb && rb.gameObject.inScene && rb.gameObject.activeInHierarchy)
+                if (rb && rb.gameObject.inScene)
                 {
                     rb.Step(dt);
                 }
@@ -239,8 +239,8 @@ namespace UnityEngine
         }
 
         // Pairs that overlap with a rigidbody on at least one side (not the same one) get Enter, then Stay each
-        // step, and Exit once they stop overlapping while both are still there; a destroyed, deactivated or
-        // disabled collider's pairs end without Exit.
+        // step, and Exit once they stop overlapping while both are still there; a destroyed or disabled collider's
+        // pairs end without Exit.
         static void Contacts()
         {
             List<Shape> live = Shapes(~0);
@@ -311,7 +311,6 @@ namespace UnityEngine
             colliders.Clear();
             bodies.Clear();
             touching = NewPairs();
-            gravity = new Vector3(0, -9.81f, 0);
         }
     }
 }
