@@ -160,17 +160,18 @@ public static class Program
                 s += " texture " + m.mainTexture.name;
             }
             MeshFilter mf = r.GetComponent<MeshFilter>();
-            Vector3[] vs = mf ? mf.mesh.vertices : new Vector3[0];
-            if (mf && mf.mesh.triangles.Length > 0)
+            int triangles = mf ? mf.mesh.triangles.Length / 3 : 0;
+            if (triangles > 0)
             {
                 // A drawn line: its triangles and where its points lie.
+                Vector3[] vs = mf.mesh.vertices;
                 Vector3 lo = vs[0], hi = vs[0];
                 foreach (Vector3 v in vs)
                 {
                     lo = Vector3.Min(lo, v);
                     hi = Vector3.Max(hi, v);
                 }
-                s += " mesh " + mf.mesh.triangles.Length / 3 + " triangles from " + V(lo.x, lo.y) + " to " + V(hi.x, hi.y);
+                s += " mesh " + triangles + " triangles from " + V(lo.x, lo.y) + " to " + V(hi.x, hi.y);
             }
             Console.WriteLine(s);
         }

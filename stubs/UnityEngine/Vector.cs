@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Vector2 and Vector3: plain float vectors with Unity's meaning
-// (left-handed axes, y up, z forward; == compares within 1e-5; Vector2 and Vector3 convert implicitly).
+// (left-handed axes, y up, z forward; Vector2's == compares within 1e-5; Vector2 and Vector3 convert implicitly).
 using System;
 
 namespace UnityEngine
@@ -115,14 +115,14 @@ namespace UnityEngine
             float omega = 2f / smoothTime, k = omega * deltaTime;
             float decay = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
             Vector3 change = current - target;
-            Vector3 goal = current - change;
             Vector3 temp = (currentVelocity + omega * change) * deltaTime;
             currentVelocity = (currentVelocity - omega * temp) * decay;
-            Vector3 result = goal + (change + temp) * decay;
+            Vector3 result = target + (change + temp) * decay;
+            // Overshooting the target stops there.
             if (Dot(target - current, result - target) > 0)
             {
-                result = target;
-                currentVelocity = deltaTime > 0 ? (result - target) / deltaTime : zero;
+                currentVelocity = zero;
+                return target;
             }
             return result;
         }
