@@ -70,7 +70,8 @@ public static class Scenes
             new GameObject("offline").AddComponent<offline>();
         }
         // One level group, locked on all sides (the camera holds still, framing it from (0, 6)), in Level2 at the
-        // bottom only: there the camera follows the avatars, backs off to fit both and stops at the ground.
+        // bottom only: there the camera follows the avatars and backs off to fit both; the frame is widened to the
+        // screen's aspect around its centre, so the camera holds at about y 10 and sees well below the ground.
         float depth = 0.5f * Mathf.Max(24f, 48f * Screen.height / Screen.width) / Mathf.Tan(30f * Mathf.Deg2Rad);
         Cam(new Vector3(0f, 6f, -depth)).AddComponent<CameraMotion>();
         GameObject group = Obj("LevelGroup", new Vector3(0f, 6f, 0f), null);
@@ -122,7 +123,7 @@ public static class Scenes
     }
 
     // Level2's dangers: a rock and a spore launcher, a Flitzer and a gummer on the ledge, a bouncer, a switch that
-    // throws a boulder at the Flitzer, and pings.
+    // throws a boulder at the Flitzer, a two-player switch, and pings.
     static void Hazards()
     {
         Launcher("RockLauncher", new Vector3(22f, 16f, 0f), new Vector3(-6f, 3f, 0f), rock, false, 4f);
@@ -138,6 +139,11 @@ public static class Scenes
         boulder.powerMult = 2f;
         boulder.powerHandle = Obj("PowerHandle", new Vector3(3f, 15.5f, 0f), thrower.transform).transform;
         Switch("BoulderSwitch", new Vector3(-4f, 0.5f, 0f), boulder).GetComponent<Switches>().multipleUse = true;
+        // A two-player switch past the spawners: while both avatars stand on it, a block shows below the ground.
+        GameObject hidden = Block("TwoPlayerBlock", new Vector3(-15f, -4f, 0f), new Vector3(2f, 1f, 2f), "Static Platform");
+        Switches both = Switch("TwoPlayerSwitch", new Vector3(-15f, 0.5f, 0f), hidden.AddComponent<TemporaryBlock>()).GetComponent<Switches>();
+        both.onePlayer = false;
+        both.multipleUse = true;
         GameObject pings = new GameObject("PingHandler");
         pings.AddComponent<PingHandler>().pingEffect = ping;
     }

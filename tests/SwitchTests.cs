@@ -4,8 +4,8 @@ using Xunit;
 // J12, J13: switches pressed by avatars, and what their receivers do.
 public class SwitchTests : GameTest
 {
-    // A trigger switch where player 1's avatar lands in the Tutorial level (x = -20), for the level's build.
-    static Switches Switch(bool onePlayer, bool multipleUse, params IActivateSwitch[] receivers)
+    // A one-player trigger switch where player 1's avatar lands in the Tutorial level (x = -20), for the level's build.
+    static Switches Switch(bool multipleUse, params IActivateSwitch[] receivers)
     {
         GameObject go = new GameObject("TestSwitch", typeof(PhotonView));
         go.transform.position = new Vector3(-20, 0.5f, 0);
@@ -14,7 +14,7 @@ public class SwitchTests : GameTest
         box.isTrigger = true;
         go.AddComponent<AudioSource>().clip = new AudioClip { length = 1 };
         Switches s = go.AddComponent<Switches>();
-        s.onePlayer = onePlayer;
+        s.onePlayer = true;
         s.multipleUse = multipleUse;
         s.switchReceivers = receivers;
         return s;
@@ -49,7 +49,7 @@ public class SwitchTests : GameTest
         {
             appears = Block(true);
             vanishes = Block(false);
-            s = Switch(true, multipleUse, appears, vanishes);
+            s = Switch(multipleUse, appears, vanishes);
         });
         s.gem = gem;
         Assert.False(Shown(appears));
@@ -67,17 +67,17 @@ public class SwitchTests : GameTest
     [Fact]
     public void TwoPlayerSwitchStaysUpUnderOneAvatarAndPressesUnderTwo()
     {
-        TemporaryBlock block = null;
-        Switches s = null;
-        Tutorial(() => s = Switch(false, true, block = Block(true)));
-        PhotonNetwork.Instantiate("Mitsi", new Vector3(-17, 3, 0), Quaternion.identity, 0);
-        BoxCollider box = s.GetComponent<BoxCollider>();
-        Run(60);  // one avatar on it, the other 3 units away
+        Solo("Level2");
+        Transform mitsi = PhotonNetwork.Instantiate("Mitsi", new Vector3(-17, 3, 0), Quaternion.identity, 0).transform;
+        TemporaryBlock block = Find<TemporaryBlock>("TwoPlayerBlock");
+        Run(60);  // both avatars land beside the switch
+        Avatar().position = new Vector3(-15, 1, 0);  // one avatar on it
+        Run(2);
         Assert.False(Shown(block));
-        box.size = new Vector3(8, 1, 2);  // now under both
+        mitsi.position = new Vector3(-14.5f, 1, 0);  // now both
         Run(2);
         Assert.True(Shown(block));
-        box.size = new Vector3(2, 1, 2);  // one leaves
+        mitsi.position = new Vector3(-17, 1, 0);  // one leaves
         Run(2);
         Assert.False(Shown(block));
     }
