@@ -37,6 +37,7 @@ public class AltarLines : IDrawReceiver
 	
 	LinkedList<lineSeg>[] curLines = new LinkedList<lineSeg>[2];
 	float[] currentLineLengths = new float[2];
+	int[] cleanupRuns = new int[2];
 
 	PhotonView myPV;
 	
@@ -128,8 +129,12 @@ public class AltarLines : IDrawReceiver
 	[RPC]
 	void lockSegment(Vector3 start, Vector3 end, float distance, bool firstSegment, int player, double timestamp)
 	{
-		// New drawing cancels a running fade, so a fresh line is not erased while being drawn.
-		StopCoroutine("LineCleanup");
+		// Only players 1 and 2 have a line here; a later actor's segments are dropped.
+		if (player < 0 || player >= curLines.Length)
+			return;
+		// New drawing cancels a running fade of this player's line, so a fresh line is not erased
+		// while being drawn; the other player's fade goes on.
+		cleanupRuns[player]++;
 		lineSeg endA;
 		if(firstSegment)
 		{
@@ -200,11 +205,13 @@ public class AltarLines : IDrawReceiver
 	/// </summary>
 	IEnumerator LineCleanup(int player)
 	{
+		int run = cleanupRuns[player];
 		float tempMaxLine = this.currentLineLengths[player];
 
 		// Ends when the line is empty or its length reaches zero; the length is then reset to zero
-		// in case a remainder was left over.
-		while(this.currentLineLengths[player] > 0 && curLines[player].Count > 0)
+		// in case a remainder was left over. A new segment of this player's line ends it early and
+		// keeps the length.
+		while(run == cleanupRuns[player] && this.currentLineLengths[player] > 0 && curLines[player].Count > 0)
 		{
 			while(this.currentLineLengths[player] > tempMaxLine && curLines[player].Count > 0)
 			{
@@ -228,7 +235,8 @@ public class AltarLines : IDrawReceiver
 			yield return null;
 		}
 		
-		this.currentLineLengths[player] = 0;
+		if(run == cleanupRuns[player])
+			this.currentLineLengths[player] = 0;
 	}
 	
 	

@@ -2,6 +2,8 @@ using UnityEngine;
 
 public class CapsuleThickness : MonoBehaviour {
 
+	int contacts;
+
 	// Use this for initialization
 	void Start () {
 	}
@@ -15,9 +17,10 @@ public class CapsuleThickness : MonoBehaviour {
 	/// The renderer is shown only while touching something.
 	/// </summary>
 	void OnCollisionEnter(Collision collision){
+		contacts++;
 		renderer.enabled = true;
 	}
 	void OnCollisionExit(Collision collision){
-		renderer.enabled = false;
+		renderer.enabled = --contacts > 0;
 	}
 }

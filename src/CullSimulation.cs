@@ -9,6 +9,7 @@ public class CullSimulation : MonoBehaviour {
 	private Camera mainCam;
 	private Transform myTrans;
 	private Rigidbody myRB;
+	private RigidbodyConstraints myConstraints;
 		
 	private bool inSimZone = true;
 	
@@ -25,6 +26,7 @@ public class CullSimulation : MonoBehaviour {
 		mainCam = Camera.main;
 		myTrans = transform;
 		myRB = rigidbody; // If I don't have one, myRB = null. That's fine.
+		if( myRB ){ myConstraints = myRB.constraints; }
 	}
 
 	void Update () {
@@ -54,9 +56,8 @@ public class CullSimulation : MonoBehaviour {
 	public void playPauseSim( bool onOff ){
 		// Enable or Disable an array of Behaviours, and don't forget the physics!
 		for(int i = 0; i < behavioursToDisable.Length; i++) {behavioursToDisable[i].enabled = onOff;}
-		// FreezeAll halts the body while paused; None on resume also drops any constraints it had
-		// before.
-		if( myRB ){ myRB.constraints = onOff ? RigidbodyConstraints.None : RigidbodyConstraints.FreezeAll; }
+		// FreezeAll halts the body while paused; resuming gives back the constraints it had before.
+		if( myRB ){ if( !onOff ){ myConstraints = myRB.constraints; } myRB.constraints = onOff ? myConstraints : RigidbodyConstraints.FreezeAll; }
 	}
 	
 	// When we leave the zone, calm the children. When we enter, start the kids again.

@@ -137,10 +137,12 @@ public class GUIManager : MonoBehaviour {
         if (Input.GetAxis("Horizontal") == 1f)
         {
             rightButton = true;
+            leftButton = false;
         }
         else if (Input.GetAxis("Horizontal") == -1f)
         {
             leftButton = true;
+            rightButton = false;
             Debug.Log("LEFT BUTTON DOWN");
         }
         else
@@ -208,7 +210,7 @@ public class GUIManager : MonoBehaviour {
         if (OnEgg(Camera.main.ScreenToViewportPoint(position)))
         {
 			fingerIds[4] = fingerId;
-            throwStartPos = position;
+            throwStartPos = Camera.main.ScreenToViewportPoint(position);
             canDraw = false;
 			isDrawing = false;
             eggThrow = true;
@@ -302,11 +304,11 @@ public class GUIManager : MonoBehaviour {
     {
         Vector2 pos = new Vector2(position.x, (Screen.height - position.y));
 
-        if (eggThrow)
+        if (eggThrow && fingerIds[4] == fingerId)
         {
             eggThrow = false;
 
-            throwEndPos = position;
+            throwEndPos = Camera.main.ScreenToViewportPoint(position);
 			canDraw = true;
 
             throwDir = throwEndPos - throwStartPos;

@@ -8,9 +8,10 @@ public class NetAnimation : Photon.MonoBehaviour {
 
 	void Start()
 	{
-		// Schedules the start startTime seconds ahead on the shared network clock so every client
-		// begins together.
-		photonView.RPC("NetPlay", PhotonTargets.AllBuffered, PhotonNetwork.time + startTime);
+		// The master schedules the start startTime seconds ahead on the shared network clock so every
+		// client begins together; the others and later joiners get its buffered RPC.
+		if (PhotonNetwork.isMasterClient)
+			photonView.RPC("NetPlay", PhotonTargets.AllBuffered, PhotonNetwork.time + startTime);
 	}
 
 	[RPC]

@@ -140,7 +140,7 @@ public class SimpleLobby : MonoBehaviour
 							joinGame.renderer.material.mainTexture = joinAvailable;
 						}
 
-						if(Input.GetMouseButton(0))
+						if(Input.GetMouseButtonDown(0))
 						{
 							touchPosition = Input.mousePosition;
 		
@@ -291,12 +291,14 @@ public class SimpleLobby : MonoBehaviour
 	
 	private void OnJoinedRoom()
 	{
+		joinScreen = false;
 		StartCoroutine (fadeScreen ());
 		StartCoroutine(MoveToGameScene());
 	}
 	
 	private void OnCreatedRoom()
 	{		  Debug.Log ("OnCreatedRoom");
+		joinScreen = false;
 		StartCoroutine (fadeScreen ());
 		StartCoroutine(MoveToGameScene());
 	}

@@ -106,9 +106,9 @@ public class StickySporePhysics : Photon.MonoBehaviour {
         {
             bEn.photonView.RPC("RockHit", PhotonTargets.All, PhotonNetwork.time);
         }
-        // Only a player with both components counts; a held item is thrown out when the spore
-        // hits.
-        if (hitsPlayers && plat && hands)
+        // Only a player with both components counts, and only its owner sends, so each hit counts
+        // once; a held item is thrown out when the spore hits.
+        if (hitsPlayers && plat && hands && plat.photonView.isMine)
         {
             Debug.Log("attaching to player " + myPV.viewID.ID);
             plat.photonView.RPC("AddSpore", PhotonTargets.All, photonView.viewID.ID);

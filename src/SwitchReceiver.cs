@@ -19,8 +19,9 @@ public class SwitchReceiver : IActivateSwitch {
 
     void Start()
     {
-        // Only the master needs the launch velocity, because only the master spawns boulders.
-        if (boulder && PhotonNetwork.isMasterClient)
+        // Every client computes the launch velocity: whoever is master when the switch fires spawns
+        // the boulder, and the master can change.
+        if (boulder)
         {
 			throwPower = powerHandle.position - transform.position;
 			throwPower.z = 0;

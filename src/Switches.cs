@@ -67,10 +67,6 @@ public class Switches : Photon.MonoBehaviour
                         // Buffered so that players who join later see the switch in its current
                         // state.
                         myPV.RPC("activate", PhotonTargets.AllBuffered);
-                        if (gem)
-                        {
-                            audio.Play();
-                        }
                         if (!multipleUse)
                         {
 							stuckDown = true;
@@ -123,6 +119,10 @@ public class Switches : Photon.MonoBehaviour
         foreach (IActivateSwitch switcher in switchReceivers)
         {
             switcher.activateSwitch();
+        }
+        if (gem)
+        {
+            audio.Play();
         }
     }
     [RPC]

@@ -66,13 +66,14 @@ public class CameraTests : GameTest
         Near(new Vector3(x, y, -0.5f * height / tan30), cm.transform.position, 0.05f);
     }
 
-    // A culled object: its animation is the behaviour it pauses; a body moving right.
+    // A culled object: its animation is the behaviour it pauses; a body moving right, held to its plane.
     static CullSimulation Culled(string name, Vector3 position, Transform parent)
     {
         GameObject go = Scenes.Obj(name, position, parent);
         Rigidbody rb = go.AddComponent<Rigidbody>();
         rb.useGravity = false;
         rb.velocity = Vector3.right;
+        rb.constraints = RigidbodyConstraints.FreezePositionZ;
         CullSimulation cs = go.AddComponent<CullSimulation>();
         cs.behavioursToDisable = new Behaviour[] { go.AddComponent<Animation>() };
         return cs;
@@ -105,7 +106,7 @@ public class CameraTests : GameTest
         solo.transform.position = new Vector3(12f, 2f, 0f);
         Run(2);
         Assert.True(solo.GetComponent<Animation>().enabled);
-        Assert.Equal(RigidbodyConstraints.None, solo.rigidbody.constraints);
+        Assert.Equal(RigidbodyConstraints.FreezePositionZ, solo.rigidbody.constraints);
         // The group: one member out changes nothing; all out pauses both; one back resumes both.
         a.transform.position = new Vector3(0f, -10f, 0f);
         Run(2);
@@ -117,6 +118,6 @@ public class CameraTests : GameTest
         a.transform.position = Vector3.zero;
         Run(2);
         Assert.True(a.GetComponent<Animation>().enabled && b.GetComponent<Animation>().enabled);
-        Assert.Equal(RigidbodyConstraints.None, b.rigidbody.constraints);
+        Assert.Equal(RigidbodyConstraints.FreezePositionZ, b.rigidbody.constraints);
     }
 }

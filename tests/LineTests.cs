@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -123,6 +124,36 @@ public class LineTests : GameTest
             Near(new Vector3(-16, 14.5f, 0), f.mesh.vertices[0]);
             Assert.Equal(13, Colliders(14, "Line Collider").Length);
             Assert.Empty(Find<MeshFilter>("Player1Line").mesh.vertices);
+        }
+    }
+
+    // Player 3, left as the master once players 1 and 2 have gone, in the Tutorial, which has no commander's line: its
+    // drag reaches the altar's lines, which have no slot for it, and its segments are dropped.
+    [Fact]
+    public void AltarLinesDropAThirdPlayersSegments()
+    {
+        using (NetworkTests.Proc server = NetworkTests.Server(out int port))
+        using (NetworkTests.Peer one = new NetworkTests.Peer(port), two = new NetworkTests.Peer(port))
+        {
+            NetworkTests.JoinPeersRoom(port, t => { }, one, two);
+            Host.LoadLevel("Tutorial");
+            one.Dispose();
+            two.Dispose();
+            Assert.True(RunUntil(() => PhotonNetwork.isMasterClient));
+            TextWriter log = System.Console.Error;
+            StringWriter err = new StringWriter();
+            System.Console.SetError(err);
+            try
+            {
+                Drag(new Vector3(-20, 14, 0), new Vector3(2, 0, 0), 5);
+            }
+            finally
+            {
+                System.Console.SetError(log);
+            }
+            Assert.DoesNotContain("Exception", err.ToString());
+            Assert.Empty(Find<MeshFilter>("Player1Line").mesh.vertices);
+            Assert.Empty(Find<MeshFilter>("Player2Line").mesh.vertices);
         }
     }
 

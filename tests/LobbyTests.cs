@@ -41,7 +41,15 @@ public class LobbyTests : GameTest
         Click("Level1Button");
         Assert.Matches(new Regex("^Level1DarkClutchesmyRoom[0-9]+$"), PhotonNetwork.room.name);
         Assert.Equal("Lobby", Application.loadedLevelName);
-        Assert.True(RunUntil(() => Application.loadedLevelName == "Level1", 20000));
+        // The fade out only darkens: the menu's fade in stopped with the room.
+        Material fade = GameObject.Find("Fade").renderer.material;
+        float alpha = fade.color.a;
+        Assert.True(RunUntil(() =>
+        {
+            Assert.True(Application.loadedLevelName != "Lobby" || fade.color.a >= alpha);
+            alpha = fade.color.a;
+            return Application.loadedLevelName == "Level1";
+        }, 20000));
     }
 
     // A level clicked before New or Join does nothing; offline there is no room to join.

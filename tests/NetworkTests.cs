@@ -343,6 +343,10 @@ public class NetworkTests : GameTest
             }, peer);
             Assert.True(RunUntil(() => anim["Spin"].time > 0));
             Assert.InRange(anim["Spin"].time, 2f, (float)(PhotonNetwork.time - start) + 0.01f);
+            // Not the master: this client's own copy waits for the master's schedule and sends none.
+            Animation own = Animated(0.1f).myAnim;
+            Run(30);
+            Assert.Equal(0f, own["Spin"].time);
         }
     }
 }

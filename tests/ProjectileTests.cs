@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -139,6 +140,29 @@ public class ProjectileTests : GameTest
         Assert.True(egg.rigidbody.velocity.x > 15);
         RidesUntilPokedOff(spore, () => avatar.numSpores);
         Assert.False(spore);
+    }
+
+    // Online, player 2's copy of a spore falls on player 1's avatar: player 1's client latches it, this one sends nothing.
+    [Fact]
+    public void SporeOnAnotherPlayersAvatarIsLeftToItsOwner()
+    {
+        GameObject prefab = Prefab("Spore", typeof(StickySporePhysics));
+        using (NetworkTests.Proc server = NetworkTests.Server(out int port))
+        using (NetworkTests.Peer peer = new NetworkTests.Peer(port))
+        {
+            NetworkTests.JoinPeersRoom(port, t => { }, peer);
+            Host.LoadLevel("Tutorial");
+            Run(2);
+            peer.Event(false, new JsonObject { ["k"] = "inst", ["p"] = "Halstein", ["pos"] = new JsonObject { ["v"] = new JsonArray(-20f, 1f, 0f) },
+                ["rot"] = new JsonObject { ["q"] = new JsonArray(0f, 0f, 0f, 1f) }, ["ids"] = new JsonArray(1001), ["o"] = 1 });
+            Assert.True(RunUntil(() => GameObject.Find("Halstein(Clone)")));
+            avatar = Avatar().GetComponent<PlatformPhysics>();
+            StickySporePhysics spore = Launch<StickySporePhysics>(prefab, new Vector3(-20, 5, 0), Vector3.zero);
+            spore.SetTargets(true, false);
+            Run(40);
+            Assert.Equal(0, avatar.numSpores);
+            Assert.False(spore);  // on through the avatar to the ground
+        }
     }
 
     // Latched: it rides along and the avatar runs at 0.6 of its speed. Taps 4 units off the avatar poke nothing;

@@ -150,6 +150,23 @@ public class SwitchTests : GameTest
         }
     }
 
+    // Level2's boulder switch fires after the first master has left: the new master's boulder has its velocity.
+    [Fact]
+    public void BoulderSpawnedByALaterMasterKeepsItsVelocity()
+    {
+        using (NetworkTests.Proc server = NetworkTests.Server(out int port))
+        using (NetworkTests.Peer peer = new NetworkTests.Peer(port))
+        {
+            NetworkTests.JoinPeersRoom(port, t => { }, peer);
+            Host.LoadLevel("Level2");
+            Run(2);
+            peer.Dispose();
+            Assert.True(RunUntil(() => PhotonNetwork.isMasterClient));
+            Find<Switches>("BoulderSwitch").photonView.RPC("activate", PhotonTargets.All);
+            Near(new Vector3(10, 11, 0), (Vector3)GameObject.Find("Boulder(Clone)").GetComponent<PhotonView>().instantiationData[1]);
+        }
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

@@ -100,15 +100,18 @@ public class TouchTests : GameTest
         Assert.Equal(9, Count<LineCollider>());
         Assert.Equal(start.x + 2f, mesh.vertices[0].x, 3);
         Assert.Equal(1f, mesh.uv2[0].x, 3);
-        // Leaving: the line fades from its start, then is gone with its colliders.
+        // Leaving: the line fades from its start, then is gone with its colliders; player 2's segment arriving
+        // meanwhile stops no fade but that of its own line.
         Tap(Pt(a.position));
         Assert.False(altar.playerInside);
         Assert.Equal("altarEmpty", altar.renderer.material.mainTexture.name);
         Run(8);
         Assert.InRange(mesh.triangles.Length, 1, 9 * 6 - 1);
+        altar.photonView.RPC("lockSegment", PhotonTargets.All, new Vector3(8f, 16f, 0f), new Vector3(10f, 16f, 0f), 2f, true, 1, 0.0);
         Run(60);
         Assert.Empty(mesh.vertices);
-        Assert.Equal(0, Count<LineCollider>());
+        Assert.Equal(6, Find<MeshFilter>("Player2Line").mesh.triangles.Length);
+        Assert.Equal(1, Count<LineCollider>());
         Assert.Equal(1f, a.position.y, 2);
     }
 
