@@ -213,7 +213,7 @@ public class NetworkTests : GameTest
         peers[peers.Length - 1].Expect("enter");
     }
 
-    static JsonObject V(Vector3 v)
+    internal static JsonObject V(Vector3 v)
     {
         return new JsonObject { ["v"] = new JsonArray(v.x, v.y, v.z) };
     }

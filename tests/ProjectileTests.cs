@@ -153,7 +153,7 @@ public class ProjectileTests : GameTest
             NetworkTests.JoinPeersRoom(port, t => { }, peer);
             Host.LoadLevel("Tutorial");
             Run(2);
-            peer.Event(false, new JsonObject { ["k"] = "inst", ["p"] = "Halstein", ["pos"] = new JsonObject { ["v"] = new JsonArray(-20f, 1f, 0f) },
+            peer.Event(false, new JsonObject { ["k"] = "inst", ["p"] = "Halstein", ["pos"] = NetworkTests.V(new Vector3(-20, 1, 0)),
                 ["rot"] = new JsonObject { ["q"] = new JsonArray(0f, 0f, 0f, 1f) }, ["ids"] = new JsonArray(1001), ["o"] = 1 });
             Assert.True(RunUntil(() => GameObject.Find("Halstein(Clone)")));
             avatar = Avatar().GetComponent<PlatformPhysics>();
