@@ -280,11 +280,11 @@ public class EggPhysics : Photon.MonoBehaviour
 
         if(wallHits.Length > 0)
         {
-            averageNormal = UtilityFunctions.AverageNormal(wallHits);
+            averageNormal = wallHits.AverageNormal();
         }
         else
         {
-            averageNormal = UtilityFunctions.AverageNormal(inverseWallHits);
+            averageNormal = inverseWallHits.AverageNormal();
         }
 
         Vector3 targetUp = averageNormal.rotateRight();
@@ -361,7 +361,7 @@ public class EggPhysics : Photon.MonoBehaviour
                 return; // If no collisions, we don't need much checking...
             
             // Nearest contacts are handled first so each slide starts from the right point.
-            UtilityFunctions.OrderByDistance(hits);
+            hits.OrderByDistance();
             
             foreach (RaycastHit hit in hits)
             {

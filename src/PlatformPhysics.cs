@@ -493,8 +493,8 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         }
         // On landing, the part of the velocity into the ground normal is removed so the landing
         // speed does not carry into the surface.
-        myRB.AddForce(-Vector3.Project(curForcedVelocity, UtilityFunctions.normalized2D(groundHit.normal)), ForceMode.VelocityChange);
-        curForcedVelocity -= Vector3.Project(curForcedVelocity, UtilityFunctions.normalized2D(groundHit.normal));
+        myRB.AddForce(-Vector3.Project(curForcedVelocity, groundHit.normal.normalized2D()), ForceMode.VelocityChange);
+        curForcedVelocity -= Vector3.Project(curForcedVelocity, groundHit.normal.normalized2D());
         netPhysics.SetConstantAccel(Vector3.zero);
     }
 
@@ -506,12 +506,12 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         centerAim = -Vector2.up;
         // Drops a vertical ray from midway between the feet onto the ground line to find how far
         // to snap down; if the ray misses, the capsule cast distance is used instead.
-        if (UtilityFunctions.RayToLineIntersection(center, centerAim, groundHit.point, UtilityFunctions.rotateRight(UtilityFunctions.normalized2D(groundHit.normal)), out center, out distance) &&
+        if (UtilityFunctions.RayToLineIntersection(center, centerAim, groundHit.point, groundHit.normal.normalized2D().rotateRight(), out center, out distance) &&
             distance > 0f)
         {
             // Same slope correction as in testMovement: on a slope the foot clearance has to be
             // divided by the sine of the angle between the vertical and the surface.
-            float gamma = Vector2.Angle(-Vector2.up, UtilityFunctions.normalized2D(groundHit.normal)) - 90f;
+            float gamma = Vector2.Angle(-Vector2.up, groundHit.normal.normalized2D()) - 90f;
             float beta = Mathf.Sin(Mathf.Deg2Rad * gamma);
             if (beta == 0)
             {
@@ -529,7 +529,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         // CheckGround runs again.
         groundHit.distance = 0;
 
-        addMovementForces(UtilityFunctions.rotateRight(UtilityFunctions.normalized2D(groundHit.normal)), lowSpeed, maxSpeed, groundInitialAcc, groundSustainAcc, groundDragAcc);
+        addMovementForces(groundHit.normal.normalized2D().rotateRight(), lowSpeed, maxSpeed, groundInitialAcc, groundSustainAcc, groundDragAcc);
     }
 
     void groundUpdate()
@@ -562,7 +562,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
             {
                 Vector3 dir = myRB.velocity;
                 float oldAnimSpeed = myAnim.GetFloat("Speed");
-                float animSpeed = Vector3.Project(dir, UtilityFunctions.rotateRight(UtilityFunctions.normalized2D(groundHit.normal))).magnitude / maxSpeed;
+                float animSpeed = Vector3.Project(dir, groundHit.normal.normalized2D().rotateRight()).magnitude / maxSpeed;
                 float curAnimAccel = myAnim.GetFloat("Accel");
                 float animAccel = (animSpeed - oldAnimSpeed) / Time.fixedDeltaTime;
                 myAnim.SetFloat("Speed", animSpeed);
@@ -876,7 +876,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         if (!myPV.isMine)
             return;
 
-        right = UtilityFunctions.normalized2D(right);
+        right = right.normalized2D();
 
         Vector3 curSpeed = Vector3.Project(myRB.velocity, right);
 
@@ -928,7 +928,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
             groundHit.distance -= footHeight;
             // Surfaces steeper than maxGroundAngle count as slope, which leads to the slide state
             // instead of ground.
-            if (Vector2.Angle(Vector2.up, UtilityFunctions.normalized2D(groundHit.normal)) < maxGroundAngle)
+            if (Vector2.Angle(Vector2.up, groundHit.normal.normalized2D()) < maxGroundAngle)
             {
                 onGround = true;
                 onSlope = false;
@@ -967,7 +967,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
     {
         Vector3 curMovement = end - start;
         float distance = curMovement.magnitude;
-        Vector3 curCollDir = UtilityFunctions.normalized2D(curMovement);
+        Vector3 curCollDir = curMovement.normalized2D();
 
         Vector3 collPos = start;
         Vector3 poleOff = topPole.position - myTrans.position;
@@ -1002,11 +1002,11 @@ public class PlatformPhysics : Photon.MonoBehaviour {
                 innerObjs[i + innerObj1.Length] = innerObj2[i];
             }
 
-            hitObjects = UtilityFunctions.ReduceToValid(hitObjects, onewayLayer, innerObjs);
+            hitObjects = hitObjects.ReduceToValid(onewayLayer, innerObjs);
             
             // Hits are handled nearest first because each one shortens and redirects the movement
             // tested against the next.
-            UtilityFunctions.OrderByDistance(hitObjects);
+            hitObjects.OrderByDistance();
 
             //reflect/translate movement for each plane along movement
             foreach (RaycastHit hitObj in hitObjects)
@@ -1027,7 +1027,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
                 }
                 Vector2 rayStart;
                 float dist;
-                if (UtilityFunctions.RayToLineIntersection(localHit, curCollDir, hitObj.point, UtilityFunctions.rotateRight(hitNormal), out rayStart, out dist) && dist > 0f)
+                if (UtilityFunctions.RayToLineIntersection(localHit, curCollDir, hitObj.point, hitNormal.rotateRight(), out rayStart, out dist) && dist > 0f)
                 {
                     // gamma is the angle between the travel direction and the surface plane;
                     // dividing poleRadius by its sine gives the extra travel distance at which the
@@ -1054,7 +1054,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
                         // units of travel that hit after 1 leave 3 units, which are then projected
                         // along the surface.
                         curMovement *= (distance - dist) / distance;
-                        curMovement = Vector3.Project(curMovement, UtilityFunctions.rotateRight(hitNormal));
+                        curMovement = Vector3.Project(curMovement, hitNormal.rotateRight());
                         distance = curMovement.magnitude;
                         curCollDir = curMovement.normalized;
 
@@ -1084,14 +1084,14 @@ public class PlatformPhysics : Photon.MonoBehaviour {
             {
                 innerObjs[i + innerObj1.Length] = innerObj2[i];
             }
-            hitObjects = UtilityFunctions.ReduceToValid(hitObjects, onewayLayer, innerObjs);
+            hitObjects = hitObjects.ReduceToValid(onewayLayer, innerObjs);
 
-            UtilityFunctions.OrderByDistance(hitObjects);
+            hitObjects.OrderByDistance();
 
             bool found = false;
             foreach (RaycastHit indivHit in hitObjects)
             {
-                Vector2 hitNormal = UtilityFunctions.normalized2D(indivHit.normal);
+                Vector2 hitNormal = indivHit.normal.normalized2D();
 
                 // Only the nearest remaining hit counts: the end point stops poleOffset short of
                 // it and the loop breaks after one entry.

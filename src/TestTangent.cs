@@ -14,6 +14,6 @@ public class TestTangent : MonoBehaviour {
 		Vector3 vel = transform.position - startPos.position;
 		Debug.DrawRay(startPos.position,vel,Color.red);
 		Debug.DrawRay(transform.position,normal,Color.blue);
-		Debug.DrawRay(transform.position,UtilityFunctions.ConvertToTangentalVelocity(vel,normal),Color.yellow);
+		Debug.DrawRay(transform.position,vel.ConvertToTangentalVelocity(normal),Color.yellow);
 	}
 }
