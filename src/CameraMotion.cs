@@ -80,11 +80,11 @@ public class CameraMotion : MonoBehaviour {
 		levelGroup nearGroup = nearestGroup.GetComponent<levelGroup>();
 		// With no groups containing a player these hold float.MaxValue and float.MinValue; the
 		// lock branches below fall back to the nearest group in that case.
-		Vector3 flag = new Vector3(calculateMin(minGroups,true),calculateMin(minGroups,false),0);
-		Vector3 flag2 = new Vector3(calculateMax(minGroups,true),calculateMax(minGroups,false),0);
+		Vector3 groupMin = new Vector3(calculateMin(minGroups,true),calculateMin(minGroups,false),0);
+		Vector3 groupMax = new Vector3(calculateMax(minGroups,true),calculateMax(minGroups,false),0);
 		if(nearGroup.lockLeft){
 			if( minGroups.Count > 0 ){
-				minPlayerX = flag.x;
+				minPlayerX = groupMin.x;
 			}
 			else {
 				minPlayerX = nearGroup.minX.x;
@@ -97,7 +97,7 @@ public class CameraMotion : MonoBehaviour {
 		}
 		if(nearGroup.lockRight){
 			if( minGroups.Count > 0 ){
-				maxPlayerX = flag2.x;
+				maxPlayerX = groupMax.x;
 			}
 			else {
 				maxPlayerX = nearGroup.maxX.x;
@@ -108,7 +108,7 @@ public class CameraMotion : MonoBehaviour {
 		}
 		if(nearGroup.lockBottom){
 			if( minGroups.Count > 0 ){
-				minPlayerY = flag.y;
+				minPlayerY = groupMin.y;
 			}
 			else {
 				minPlayerY = nearGroup.minY.y;
@@ -119,7 +119,7 @@ public class CameraMotion : MonoBehaviour {
 		}
 		if(nearGroup.lockTop){
 			if( minGroups.Count > 0 ){
-				maxPlayerY = flag2.y;
+				maxPlayerY = groupMax.y;
 			}
 			else {
 				maxPlayerY = nearGroup.maxY.y;

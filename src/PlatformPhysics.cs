@@ -408,16 +408,16 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         PhotonView sporePV = PhotonView.Find(photonID);
         if (sporePV)
         {
-            StickySporePhysics enemyNetPhysics = sporePV.GetComponent<StickySporePhysics>();
+            StickySporePhysics spore = sporePV.GetComponent<StickySporePhysics>();
 
-            if (enemyNetPhysics)
+            if (spore)
             {
                 // The count only drops when the spore was in the list, so a repeated remove does
                 // nothing.
-                if (attachedSpores.Remove(enemyNetPhysics))
+                if (attachedSpores.Remove(spore))
                 {
                     --numSpores;
-                    Destroy(enemyNetPhysics, 0.5f);
+                    Destroy(spore, 0.5f);
                 }
             }
         }
@@ -445,14 +445,14 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         PhotonView gummerPV = PhotonView.Find(photonID);
         if (gummerPV)
         {
-            BasicEnemySticky enemyNetPhysics = gummerPV.GetComponent<BasicEnemySticky>();
+            BasicEnemySticky gummer = gummerPV.GetComponent<BasicEnemySticky>();
             
-            if (enemyNetPhysics)
+            if (gummer)
             {
-                if (attachedEnemies.Remove(enemyNetPhysics))
+                if (attachedEnemies.Remove(gummer))
                 {
                     --numGummers;
-                    enemyNetPhysics.KnockOff();
+                    gummer.KnockOff();
                 }
             }
         }
@@ -470,13 +470,13 @@ public class PlatformPhysics : Photon.MonoBehaviour {
         PhotonView basicPV = PhotonView.Find(photonID);
         if (basicPV)
         {
-            BasicEnemy enemyNetPhysics = basicPV.GetComponent<BasicEnemy>();
+            BasicEnemy enemy = basicPV.GetComponent<BasicEnemy>();
 
-            if (enemyNetPhysics && !myHands.isEmpty())
+            if (enemy && !myHands.isEmpty())
             {
                 EggPhysics eggy = myHands.DropEgg();
 
-                enemyNetPhysics.GrabEgg(eggy.photonView.viewID.ID);
+                enemy.GrabEgg(eggy.photonView.viewID.ID);
             }
         }
     }
@@ -1067,14 +1067,14 @@ public class PlatformPhysics : Photon.MonoBehaviour {
 
             collPos += curCollDir * distance;
 
-            Vector3 poop = collPos - start;
+            Vector3 newMove = collPos - start;
             // Second sweep along the corrected displacement uses a capsule shrunk by poleOffset,
             // so surfaces the first pass already slid along are not reported again as fresh
             // contacts.
-            hitObjects = Physics.CapsuleCastAll(curPoint2 - poop.normalized * poleOffset, curPoint - poop.normalized * poleOffset, poleRadius - poleOffset, poop, poop.magnitude + poleOffset, finalMask);
+            hitObjects = Physics.CapsuleCastAll(curPoint2 - newMove.normalized * poleOffset, curPoint - newMove.normalized * poleOffset, poleRadius - poleOffset, newMove, newMove.magnitude + poleOffset, finalMask);
             
-            innerObj1 = Physics.OverlapSphere(curPoint - poop.normalized * poleOffset, poleRadius);
-            innerObj2 = Physics.OverlapSphere(curPoint2 - poop.normalized * poleOffset, poleRadius);
+            innerObj1 = Physics.OverlapSphere(curPoint - newMove.normalized * poleOffset, poleRadius);
+            innerObj2 = Physics.OverlapSphere(curPoint2 - newMove.normalized * poleOffset, poleRadius);
             innerObjs = new Collider[innerObj1.Length + innerObj2.Length];
             for (int i = 0; i < innerObj1.Length; ++i)
             {
@@ -1095,7 +1095,7 @@ public class PlatformPhysics : Photon.MonoBehaviour {
 
                 // Only the nearest remaining hit counts: the end point stops poleOffset short of
                 // it and the loop breaks after one entry.
-                end = start + poop.normalized * (indivHit.distance - poleOffset);
+                end = start + newMove.normalized * (indivHit.distance - poleOffset);
                 velocity = velocity - Vector3.Project(velocity, hitNormal);
                 found = true;
                 break;

@@ -399,7 +399,7 @@ public class TouchReceiver : MonoBehaviour
 		updated = false;
 	}
 
-	bool inButton (Rect rr, Vector2 pos)
+	bool inButton (Rect rect, Vector2 pos)
 	{
 		return false;
 	}

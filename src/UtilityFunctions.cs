@@ -45,76 +45,76 @@ public static class UtilityFunctions {
 	}
 
 	//Sorts the hits from nearest to farthest
-	public static void OrderByDistance(this RaycastHit[] rr)
+	public static void OrderByDistance(this RaycastHit[] hits)
 	{
-		for(int i = 0; i < rr.Length - 1; i++)
+		for(int i = 0; i < hits.Length - 1; i++)
 		{
-			RaycastHit current = rr[i];
+			RaycastHit current = hits[i];
 			int nearest = i;
-			for(int j = i + 1; j < rr.Length; j++)
+			for(int j = i + 1; j < hits.Length; j++)
 			{
-				if(rr[j].distance < rr[nearest].distance){
+				if(hits[j].distance < hits[nearest].distance){
 					nearest = j;
 				}
 			}
-			rr[i] = rr[nearest];
-			rr[nearest] = current;
+			hits[i] = hits[nearest];
+			hits[nearest] = current;
 		}
 	}
 
-	public static Vector2 AverageNormal(this RaycastHit[] rr)
+	public static Vector2 AverageNormal(this RaycastHit[] hits)
 	{
 		Vector2 sum = Vector2.zero;
-		foreach(RaycastHit hit in rr)
+		foreach(RaycastHit hit in hits)
 		{
 			sum += hit.normal.normalized2D();
 		}
-		return sum / rr.Length;
+		return sum / hits.Length;
 	}
 
-	public static float MinDistance(this RaycastHit[] rr)
+	public static float MinDistance(this RaycastHit[] hits)
 	{
-		if(rr.Length <= 0){
+		if(hits.Length <= 0){
 			return 0;
 		}
 
-		float min = rr[0].distance;
-		for(int i = 1; i < rr.Length; i++)
+		float min = hits[0].distance;
+		for(int i = 1; i < hits.Length; i++)
 		{
-			min = min < rr[i].distance ? min : rr[i].distance;
+			min = min < hits[i].distance ? min : hits[i].distance;
 		}
 		return min;
 	}
 
-	public static void ConvertToSurfaceNormals(this RaycastHit[] rr, Vector3 direction)
+	public static void ConvertToSurfaceNormals(this RaycastHit[] hits, Vector3 direction)
 	{
-		for(int i = 0; i < rr.Length; i++)
+		for(int i = 0; i < hits.Length; i++)
 		{
-			rr[i] = rr[i].ConvertToSurfaceNormal(direction);
+			hits[i] = hits[i].ConvertToSurfaceNormal(direction);
 		}
 	}
 
 	//Casts again at the hit collider to get the normal of its surface
-	public static RaycastHit ConvertToSurfaceNormal(this RaycastHit rr, Vector3 direction)
+	public static RaycastHit ConvertToSurfaceNormal(this RaycastHit hit, Vector3 direction)
 	{
 		RaycastHit surfaceHit;
-		Ray ray = new Ray(Vector3.Lerp(rr.collider.bounds.center, rr.point, 0.9f) - direction, direction);
-		if(rr.collider.Raycast(ray, out surfaceHit, 2f)){
-			rr.normal = surfaceHit.normal;
+		Ray ray = new Ray(Vector3.Lerp(hit.collider.bounds.center, hit.point, 0.9f) - direction, direction);
+		if(hit.collider.Raycast(ray, out surfaceHit, 2f)){
+			hit.normal = surfaceHit.normal;
 		}
-		return rr;
+		return hit;
 	}
 
 	//Drops hits on internal colliders, hits inside a line collider and
 	//	one way platforms hit from below
-	public static RaycastHit[] ReduceToValid(this RaycastHit[] rr, int oneWayLayermask, Collider[] internalColliders)
+	public static RaycastHit[] ReduceToValid(this RaycastHit[] hits, int oneWayLayermask, Collider[] internalColliders)
 	{
-		int[] validIndices = new int[rr.Length];
+		int[] validIndices = new int[hits.Length];
 		int validCount = 0;
 
-		for(int i = 0; i < rr.Length; i++)
+		for(int i = 0; i < hits.Length; i++)
 		{
-			RaycastHit hit = rr[i];
+			RaycastHit hit = hits[i];
 			if(ContainCollider(internalColliders, hit.collider)){
 				continue;
 			}
@@ -139,7 +139,7 @@ public static class UtilityFunctions {
 		RaycastHit[] valid = new RaycastHit[validCount];
 		for(int i = 0; i < validCount; i++)
 		{
-			valid[i] = rr[validIndices[i]];
+			valid[i] = hits[validIndices[i]];
 		}
 		return valid;
 	}
