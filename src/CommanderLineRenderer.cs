@@ -121,7 +121,7 @@ public class CommanderLineRenderer : IDrawReceiver
 	{
 		mesh.Clear ();
 		int totalVerts = curLine.Count * 2;//refers to all vertexes in line
-		int totalTris = curLine.Count (ls => !(ls.localTriangles == null)) * 6;//refers to vertexes with renderable triangles attached
+		int totalTris = curLine.Count (ls => ls.localTriangles != null) * 6;//refers to vertexes with renderable triangles attached
 		Vector3[] cur = new Vector3[totalVerts];
 		Vector2[] uvs = new Vector2[totalVerts];
 		int[] newTriangles = new int[totalTris];

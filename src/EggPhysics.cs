@@ -337,7 +337,7 @@ public class EggPhysics : Photon.MonoBehaviour
         myRB.position = newPos;
         myRB.velocity = newVel;
 
-        transform.position = (Vector3)myRB.position;
+        transform.position = myRB.position;
     }
 
     void testMovement(Vector3 start, ref Vector3 end, ref Vector3 velocity)

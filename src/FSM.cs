@@ -55,8 +55,8 @@ public class FSM<T> where T : struct, IConvertible
 
     public FSM(T numStates, T startingState)
     {
-        states = new FSMNode[(numStates).ToInt32(null)];
-        currentState = (startingState).ToInt32(null);
+        states = new FSMNode[numStates.ToInt32(null)];
+        currentState = startingState.ToInt32(null);
     }
 
     public void addState(T stateID,

@@ -138,7 +138,7 @@ public class GoodLineRenderer : IDrawReceiver
 	{
 		mesh.Clear ();
 		int totalVerts = (curLines [0].Count + curLines [1].Count) * 2;//refers to all vertexes in line
-		int totalTris = (curLines [0].Count (ls => !(ls.localTriangles == null)) + curLines [1].Count (ls => !(ls.localTriangles == null))) * 6;//refers to vertexes with renderable triangles attached
+		int totalTris = (curLines [0].Count (ls => ls.localTriangles != null) + curLines [1].Count (ls => ls.localTriangles != null)) * 6;//refers to vertexes with renderable triangles attached
 		Vector3[] cur = new Vector3[totalVerts];
 		Vector2[] uvs = new Vector2[totalVerts];
 		int[] newTriangles = new int[totalTris];

@@ -144,7 +144,7 @@ public class SplitLineRenderer : IDrawReceiver
 
 			meshes [curLine].Clear ();
 			int totalVerts = curLines [curLine].Count * 2;//refers to all vertexes in line
-			int totalTris = curLines [curLine].Count (ls => !(ls.localTriangles == null)) * 6;//refers to vertexes with renderable triangles attached
+			int totalTris = curLines [curLine].Count (ls => ls.localTriangles != null) * 6;//refers to vertexes with renderable triangles attached
 			Vector3[] cur = new Vector3[totalVerts];
 			Vector2[] uvs = new Vector2[totalVerts];
 			int[] newTriangles = new int[totalTris];

@@ -113,7 +113,7 @@ public class SplitPoolLines : IDrawReceiver {
 			// UVs are viewport coordinates with x scaled by the aspect ratio, so the texture keeps
 			// square proportions across the screen.
 			for(i = 0; i < 2; i++){
-				uvs[i] = (Vector2)Camera.main.WorldToViewportPoint(vertices[i]);
+				uvs[i] = Camera.main.WorldToViewportPoint(vertices[i]);
 				uvs[i].x *= Camera.main.aspect;
 			}
 		}
