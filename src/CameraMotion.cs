@@ -93,7 +93,7 @@ public class CameraMotion : MonoBehaviour {
 		else {
 			// Unlocked edges take the wider of the padded player edge and the zone edge; with no
 			// zones the MaxValue sentinel leaves the player edge.
-			minPlayerX = Mathf.Min(minPlayerX, calculateMin(minGroups, true));
+			minPlayerX = Mathf.Min(minPlayerX, groupMin.x);
 		}
 		if(nearGroup.lockRight){
 			if( minGroups.Count > 0 ){
@@ -104,7 +104,7 @@ public class CameraMotion : MonoBehaviour {
 			}
 		}
 		else {
-			maxPlayerX = Mathf.Max(maxPlayerX, calculateMax(minGroups, true));
+			maxPlayerX = Mathf.Max(maxPlayerX, groupMax.x);
 		}
 		if(nearGroup.lockBottom){
 			if( minGroups.Count > 0 ){
@@ -115,7 +115,7 @@ public class CameraMotion : MonoBehaviour {
 			}
 		}
 		else {
-			minPlayerY = Mathf.Min(minPlayerY, calculateMin(minGroups, false));
+			minPlayerY = Mathf.Min(minPlayerY, groupMin.y);
 		}
 		if(nearGroup.lockTop){
 			if( minGroups.Count > 0 ){
@@ -126,7 +126,7 @@ public class CameraMotion : MonoBehaviour {
 			}
 		}
 		else {
-			maxPlayerY = Mathf.Max(maxPlayerY, calculateMax(minGroups, false));
+			maxPlayerY = Mathf.Max(maxPlayerY, groupMax.y);
 		}
 		float playerBoundsX = maxPlayerX - minPlayerX;
 		float playerBoundsY = maxPlayerY - minPlayerY;
